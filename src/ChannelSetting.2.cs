@@ -245,7 +245,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                     SmuOutputMode candidate = this.mode;
                     // The name parses into this.mode in place. If the parse throws, the old mode
                     // may be left as it was and the surrogate is not told.
-                    Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputMode>(Typesafe.ThrowForNull(value).Name, out this.mode);
+                    Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputMode>(Typesafe.ThrowForNull(value).Name, ref this.mode);
 
                     // The mode is checked after parsing because a parsed name can still be one the
                     // unit does not support.
@@ -304,7 +304,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 lock (sync)
                 {
                     SmuOutputFunction candidate = this.function;
-                    Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputFunction>(Typesafe.ThrowForNull(value).Name, out this.function);
+                    Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputFunction>(Typesafe.ThrowForNull(value).Name, ref this.function);
 
                     this.surrogate.ActForFunctionSwap(this, candidate);
                 }
@@ -548,7 +548,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             SmuOutputMode candidate = SmuOutputMode.Common;
             try
             {
-                Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputMode>(outputModes[0].Name, out candidate);
+                Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputMode>(outputModes[0].Name, ref candidate);
             }
             catch { }
 

@@ -20,6 +20,17 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
       #endregion
 
+      #region comparison
+
+      /// <summary>
+      /// The cache is valid while it holds a copy equal to the buffer.
+      /// </summary>
+      private bool TestCacheValidity() { return cache != null && cache.Equals( buffer ); }
+
+      public bool BufferEquals( Command<T> x ) { return x != null && buffer.Equals( x.buffer ); }
+
+      #endregion
+
       #region ICloneable implementation
 
       object ICloneable.Clone() { return new Command<T>( this ); }

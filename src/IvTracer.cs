@@ -127,7 +127,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="options">The target test options.</param>
         public IvTracer(ISetupContext context, ITracerTestOptions options) : this(context)
         {
-            this.SmuCommonSetting.Options = options;
+            SmuCommonSetting.Options = options;
         }
 
         ISmuChannelConfiguration IIvTracer<double, double>.ChannelConfiguration

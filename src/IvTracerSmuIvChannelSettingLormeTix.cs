@@ -134,7 +134,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // Sweep and pulse settings are given the same unit object, function first; here,
             // unlike the secondary channel, pulse adjustment is not suspended around it.
-            var smu = SecureSmu(unit);
+            var smu = InstrumentalSetting.SecureSmu(Context, unit);
             function.Assign(smu);
             pulse.Assign(smu);
         }
@@ -383,7 +383,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         protected override void ConformToUnit(SmuDescriptor unit)
         {
-            var smu = SecureSmu(unit);
+            var smu = InstrumentalSetting.SecureSmu(Context, unit);
             // Adjustment of the pulse setting is held off while the sweep setting takes the new
             // unit, and resumed even if Assign throws. The pulse is assigned only after that, so a
             // failing sweep assignment leaves the pulse on its old unit.

@@ -146,7 +146,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         protected override void ConformToUnit(SmuDescriptor unit)
         {
-            Smu smu = SecureSmu(unit);
+            Smu smu = InstrumentalSetting.SecureSmu(this.Context, unit);
 
             // The function and pulse settings are reassigned to the same unit, so they always
             // refer to one unit.

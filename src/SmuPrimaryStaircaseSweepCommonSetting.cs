@@ -5,7 +5,6 @@ using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 {
-	using ICommandCache = Instrumentation.Models.Generic.Primitives.ServiceInterface.ICommandCache<ISetupContext>;
 
 
 	/// <summary>

@@ -221,7 +221,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             }
             // With the condition in force the only offered base is 0, for example a sweep from -30
             // V to +30 V when that exceeds the bipolar limit.
-            return new IQualifiedDouble[] { this.InstrumentalSetting.Qualify(0.0, 0.0) };
+            return new IQualifiedDouble[] { InstrumentalSetting.Qualify(0.0, 0.0) };
         }
 
 
@@ -262,7 +262,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private void SetPulseBaseInRange(double value)
         {
             // Keeps the step setting's existing resolution when requantising the new value.
-            this.StepPulseBase.PulseBase = this.InstrumentalSetting.Qualify(value, this.StepPulseBase.PulseBase.Resolution);
+            this.StepPulseBase.PulseBase = InstrumentalSetting.Qualify(value, this.StepPulseBase.PulseBase.Resolution);
 
             // The step source is conformed after the base changes and before the base is copied,
             // since the sweep range may depend on the base.
@@ -280,7 +280,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // The sign is dropped, then the value is clipped to [0, MaxPulsedPower]; for example
             // -2 with a limit of 1.5 gives 1.5.
             this.powerCompliance =
-                this.InstrumentalSetting.Clip(
+                InstrumentalSetting.Clip(
                     Math.Abs(value), 0, this.Traits.PowerComplianceApplicable ?
                     this.Traits.MaxPulsedPower : 0);
         }
@@ -309,7 +309,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // True only when start and stop have opposite signs (a product of exactly zero does
             // not count) and the larger magnitude exceeds MaxBipolarPulsedVs.
-            return this.start.Source.Value * this.stop.Source.Value < 0.0 && Math.Abs(this.InstrumentalSetting.AbsMax(this.start.Source.Value, this.stop.Source.Value)) > this.Traits.MaxBipolarPulsedVs;
+            return this.start.Source.Value * this.stop.Source.Value < 0.0 && Math.Abs(InstrumentalSetting.AbsMax(this.start.Source.Value, this.stop.Source.Value)) > this.Traits.MaxBipolarPulsedVs;
         }
 
 

@@ -166,7 +166,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // The magnitude is clipped to [0, MaxPower], or to 0 when the unit has no power
             // compliance.
             this.powerCompliance =
-                this.InstrumentalSetting.Clip(
+                InstrumentalSetting.Clip(
                     Math.Abs(value), 0, this.Traits.PowerComplianceApplicable ?
                     this.Traits.MaxPower : 0);
         }

@@ -252,7 +252,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // The aperture time is an integer coefficient from 1 to 1023, reported with a
             // resolution of 1.
-            return this.InstrumentalSetting.Qualify(this.ApertureTimeSetting, 1.0);
+            return InstrumentalSetting.Qualify(this.ApertureTimeSetting, 1.0);
         }
 
 
@@ -265,7 +265,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         private IQualifiedDouble GetHoldTime()
         {
-            return this.InstrumentalSetting.Qualify(this.HoldTimeSetting, 0.01);
+            return InstrumentalSetting.Qualify(this.HoldTimeSetting, 0.01);
         }
 
 
@@ -277,7 +277,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         private IQualifiedDouble GetStepTime()
         {
-           return this.InstrumentalSetting.Qualify(this.StepTimeSetting, Mct.PeriodTraits.Resolution);
+           return InstrumentalSetting.Qualify(this.StepTimeSetting, Mct.PeriodTraits.Resolution);
         }
 
 
@@ -292,7 +292,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // The value is truncated toward zero, then clipped; for example 0.7 gives 1 and 2000
             // gives 1023.
-            this.ApertureTimeSetting = this.InstrumentalSetting.Clip((int)value, 1, 1023);
+            this.ApertureTimeSetting = InstrumentalSetting.Clip((int)value, 1, 1023);
         }
 
 
@@ -300,18 +300,18 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // Minimum step time is coeff × 50 µs + 32 µs; for example a coefficient of 100 gives
             // 5.032 ms.
-            double lower = this.InstrumentalSetting.Round(
+            double lower = InstrumentalSetting.Round(
                 this.ApertureTimeSetting * 0.00005 + 0.000032, Mct.MeasurementDelayTraits.Resolution);
 
-            if (this.InstrumentalSetting.Round(this.StepTimeSetting, Mct.PeriodTraits.Resolution) < lower)
+            if (InstrumentalSetting.Round(this.StepTimeSetting, Mct.PeriodTraits.Resolution) < lower)
             {
                 // The step time is raised only when it is shorter than the minimum, and rounding
                 // to 0.1 ms can fall below it, hence the second try; for example 5.032 ms rounds
                 // to 5.0 ms, so 5.1 ms is used.
-                this.StepTimeSetting = this.InstrumentalSetting.Round(lower, Mct.PeriodTraits.Resolution);
+                this.StepTimeSetting = InstrumentalSetting.Round(lower, Mct.PeriodTraits.Resolution);
 
-                if (this.InstrumentalSetting.Round(this.StepTimeSetting, Mct.PeriodTraits.Resolution) < lower)
-                    this.StepTimeSetting = this.InstrumentalSetting.Round(lower + Mct.PeriodTraits.Resolution, Mct.PeriodTraits.Resolution);
+                if (InstrumentalSetting.Round(this.StepTimeSetting, Mct.PeriodTraits.Resolution) < lower)
+                    this.StepTimeSetting = InstrumentalSetting.Round(lower + Mct.PeriodTraits.Resolution, Mct.PeriodTraits.Resolution);
             }
         }
 
@@ -319,8 +319,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private void SetHoldTimeInRange(double value)
         {
             // Clipped to 0 through 655.35 s, then rounded to 10 ms.
-            this.HoldTimeSetting = this.InstrumentalSetting.Round(
-                this.InstrumentalSetting.Clip(
+            this.HoldTimeSetting = InstrumentalSetting.Round(
+                InstrumentalSetting.Clip(
                 value, 0.0, 655.35), 0.01);
         }
 
@@ -328,8 +328,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private void SetStepTimeInRange(double value)
         {
             // Clipped to 0 through 1 s, then rounded to 0.1 ms.
-            this.StepTimeSetting = this.InstrumentalSetting.Round(
-                this.InstrumentalSetting.Clip(
+            this.StepTimeSetting = InstrumentalSetting.Round(
+                InstrumentalSetting.Clip(
                 value, Mct.PeriodTraits.MinValue, Mct.PeriodTraits.MaxValue), Mct.PeriodTraits.Resolution);
         }
 

@@ -41,7 +41,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // The decoder order (voltage, then current) fixes how each reading is split, and the
             // reader is bound to the context's Cuio at construction.
-            this.monitor = new DataFmtAscH13DReader(ThrowForNull(context).Cuio, CreateDataDecoders(ThrowForNull(smu)));
+            this.monitor = new DataFmtAscH13DReader(Typesafe.ThrowForNull(context).Cuio, CreateDataDecoders(Typesafe.ThrowForNull(smu)));
         }
 
         /// <summary>

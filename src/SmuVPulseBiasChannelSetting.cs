@@ -50,7 +50,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// </summary>
         /// <param name="x">The VI bias SMU setting</param>
         public SmuVPulseBiasChannelSetting(SmuVBiasChannelSetting x)
-            : base(ThrowForNull(x))
+            : base(Typesafe.ThrowForNull(x))
         {
             this.pulseSet = Fallback;
 
@@ -79,7 +79,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 unchecked
                 {
                     // A null value throws here, before any setting changes.
-                    SetPulseBase(ThrowForNull(value));
+                    SetPulseBase(Typesafe.ThrowForNull(value));
                 }
             }
         }

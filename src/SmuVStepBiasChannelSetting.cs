@@ -108,7 +108,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// </summary>
         /// <param name="x">The VI bias SMU setting</param>
         public SmuVStepBiasChannelSetting(SmuVBiasChannelSetting x)
-            : base(ThrowForNull(x))
+            : base(Typesafe.ThrowForNull(x))
         {
             wnx = new Command<InstrumentIntrinsics.Wnx>();
             wnx.Buffer.Channel = ((ChannelUnit)GetUnit(x)).Channel;

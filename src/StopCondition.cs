@@ -20,7 +20,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     /// <summary>
     /// Stop condition state
     /// </summary>
-    public class StopCondition<TX, TY> : InstrumentalSetting, IStopCondition<TX, TY> where TX : IQualifiedDouble, new() where TY : IQualifiedDouble, new()
+    public class StopCondition<TX, TY> : InstrumentalSetting, IStopCondition<TX, TY>
     {
         // members
         private Range<TX, TY> stopRange;

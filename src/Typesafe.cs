@@ -6,7 +6,7 @@ using Agilent.B1500.DataModels;
 
 namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 {
-  class Typesafe
+  static class Typesafe
   {
     /// <summary>
     /// Returns its argument unchanged, so the type parameter fixes the static type of an expression
@@ -17,7 +17,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       return x;
     }
 
-    public static T ThrowForNull<T>(T x)
+    public static T ThrowForNull<T>(this T x)
     {
       // Throws with no parameter name; for a non-nullable value type T the comparison is never
       // true.
@@ -26,7 +26,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       return x;
     }
 
-    public static ServiceInterface.Sample<T, T> ThrowForNull<T>(ServiceInterface.Sample<T, T> p)
+    public static ServiceInterface.Sample<T, T> ThrowForNull<T>(this ServiceInterface.Sample<T, T> p)
     {
       ThrowForNull(p.X);
       ThrowForNull(p.Y);
@@ -43,7 +43,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       return x;
     }
 
-    public static T Clone<T>(T x)
+    public static T Clone<T>(this T x)
       where T : ICloneable
     {
       return (T)x.Clone();
@@ -52,7 +52,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     /// <summary>
     /// Enum.Parse throws ArgumentException when the text matches no member, leaving x unchanged.
     /// </summary>
-    public static void ParseAsCaseInsensitiveEnum<T>(string value, ref T x)
+    public static void ParseAsCaseInsensitiveEnum<T>(this string value, ref T x)
     {
       x = (T)Enum.Parse(typeof(T), value, true);
     }
@@ -65,7 +65,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     /// <summary>
     /// The argument only lets the compiler infer T; its value is never read.
     /// </summary>
-    public static DescriptorSet EnumerateEnumInUppercase<T>(T x)
+    public static DescriptorSet EnumerateEnumInUppercase<T>(this T x)
     {
       T[] values = (T[])Enum.GetValues(typeof(T));
 

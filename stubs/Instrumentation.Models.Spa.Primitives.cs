@@ -1,0 +1,56 @@
+// Compile skeleton of Agilent.B1500.Instrumentation.Models.Spa.Primitives
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Transport;
+using Agilent.B1500.Library;
+using Agilent.B1500.InterOpModels;
+using Agilent.B1500.Instrumentation.Models.Generic.Intrinsics;
+using Agilent.B1500.Instrumentation.Models.Generic.Primitives;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
+using Agilent.B1500.Instrumentation.Models.Spa.Functions;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
+using Agilent.B1500.Test.Methods.TracerTest;
+using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
+
+namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
+{
+    public class SpaSmuDescriptor
+    {
+        public string VName { get; set; }
+        public string IName { get; set; }
+    }
+
+    public interface IArithmeticOperand
+    {
+    }
+
+    public interface IArithmeticOperator
+    {
+    }
+
+    public static class ArithmeticBinomial
+    {
+        public static void Operate(IList<IList<IArithmeticOperator>> operators) { throw new System.NotImplementedException(); }
+    }
+
+    public class ArithmeticVariableIndexer<T>
+    {
+        public ArithmeticVariableIndexer(T index) { throw new System.NotImplementedException(); }
+        public T Index { get; set; }
+    }
+
+    public class ArithmeticVariableSequence<T> : IArithmeticOperand
+    {
+        public ArithmeticVariableSequence(ArithmeticVariableIndexer<T> indexer, IAccessor accessor) { throw new System.NotImplementedException(); }
+        public interface IAccessor
+        {
+            IQualifiedDouble this[T index] { get; set; }
+        }
+    }
+}
