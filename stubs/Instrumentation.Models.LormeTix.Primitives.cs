@@ -52,12 +52,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         public virtual void SetUp() { throw new System.NotImplementedException(); }
     }
 
-    public class SetupIntrinsic
-    {
-        public static IQualifiedDouble CreatePwrCmp(Smu unit, double powerCompliance) { throw new System.NotImplementedException(); }
-        public static IQualifiedDouble CreateOutputVoltageComparisonOff() { throw new System.NotImplementedException(); }
-    }
-
     public class ErrorCode
     {
         public ErrorCode(int code) { throw new System.NotImplementedException(); }
@@ -86,6 +80,8 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
 
     public class Channel
     {
+        public Channel(int number) { throw new System.NotImplementedException(); }
+        public int Number { get; }
         public static readonly Channel Null = null;
     }
 
@@ -113,17 +109,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
     {
     }
 
-    public class SmuQualifier
-    {
-        public string Name { get; }
-        public IDescriptorSet OutputModes { get; }
-        public bool Fulfills(SmuQualifier qualifier) { throw new System.NotImplementedException(); }
-    }
-
-    public class VirtualSmuQualifier : SmuQualifier
-    {
-    }
-
     public class SmuDescriptor : SpaSmuDescriptor, ISmuDescriptor, ICloneable
     {
         public static SmuDescriptor CreateVirtual() { throw new System.NotImplementedException(); }
@@ -137,60 +122,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
     {
         public int Count { get; }
         public SmuDescriptor this[int index] { get { throw new System.NotImplementedException(); } }
-    }
-
-    public class SmuTraits
-    {
-        public SmuQualifier Qualifier { get; }
-        public bool SupportingDirectSampling { get; }
-        public double DirectSamplingResolution { get; }
-        public double DirectSamplingTimingResolution { get; }
-        public int MaxDirectSamplingCount { get; }
-        public bool PowerComplianceApplicable { get; }
-        public bool OutputVoltageComparisonApplicable { get; }
-        public double MaxPower { get; }
-        public double MaxPulsedPower { get; }
-        public double MaxBipolarPulsedVs { get; }
-        public IQualifiedDouble CreateAutoRangingVsValue(double value) { throw new System.NotImplementedException(); }
-        public IQualifiedDouble CreateAutoRangingIsValue(double value) { throw new System.NotImplementedException(); }
-        public IQualifiedDouble CreateAutoRangingPulsedIsValue(double value) { throw new System.NotImplementedException(); }
-        public SmuVsRange GetVsRange(SmuVsRanging ranging, double value) { throw new System.NotImplementedException(); }
-        public SmuIsRange GetIsRange(SmuIsRanging ranging, double value) { throw new System.NotImplementedException(); }
-        public SmuIsRange GetPulsedIsRange(SmuIsRanging ranging, double value) { throw new System.NotImplementedException(); }
-        public SmuVmRanging GetVmFixedRanging(double value) { throw new System.NotImplementedException(); }
-        public SmuImRanging GetImFixedRanging(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxVsFor(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxIsFor(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxIComplianceForVPulseBase(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxIComplianceForVPulsePeak(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxIPulseBaseForIPulsePeak(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxIPulseBaseForVCompliance(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxIPulsePeakForVCompliance(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxVComplianceForIPulseBase(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxVComplianceForIPulsePeak(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxVPulseBaseForICompliance(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxVPulseBaseForVPulsePeak(double value) { throw new System.NotImplementedException(); }
-        public double GetMaxVPulsePeakForICompliance(double value) { throw new System.NotImplementedException(); }
-        public SmuPulseTimingTraits? GetPulseTimingForICompliance(double value) { throw new System.NotImplementedException(); }
-        public SmuPulseTimingTraits? GetPulseTimingForIPulsePeak(double value) { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalVSources() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalISources() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalVCompliances() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalICompliances() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalPowerCompliances() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalOutputVoltageComparisons() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalPulsedVCompliances() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalPulsedICompliances() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalPulsedPowerCompliances() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalVPulseBases() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalIPulseBases() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalVPulsePeaks() { throw new System.NotImplementedException(); }
-        public IQualifiedDouble[] GetTypicalIPulsePeaks() { throw new System.NotImplementedException(); }
-    }
-
-    public class PulsedSmuTraits : SmuTraits
-    {
-        public PulsedSmuTraits(SmuTraits traits) { throw new System.NotImplementedException(); }
     }
 
     public class ChannelDataDecoder
@@ -239,86 +170,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
     public class SmuISweepDataGenerator : ChannelDataGenerator
     {
         public SmuISweepDataGenerator(DatumDescriptor datum, SmuTraits traits, ISmuIsRangePredicate ranging, bool log, bool dual, double start, double stop, int count) { throw new System.NotImplementedException(); }
-    }
-
-    public interface ISmuVsRangePredicate
-    {
-    }
-
-    public interface ISmuIsRangePredicate
-    {
-    }
-
-    public class SmuVSpotRangePredicate : ISmuVsRangePredicate
-    {
-        public SmuVSpotRangePredicate(SmuTraits traits, SmuVsRanging ranging) { throw new System.NotImplementedException(); }
-    }
-
-    public class SmuVSweepRangePredicate : ISmuVsRangePredicate
-    {
-        public SmuVSweepRangePredicate(SmuTraits traits, SmuVsRanging ranging, double start, double stop) { throw new System.NotImplementedException(); }
-    }
-
-    public class SmuVPulseSpotRangePredicate : ISmuVsRangePredicate
-    {
-        public SmuVPulseSpotRangePredicate(SmuTraits traits, SmuVsRanging ranging, double pulseBase) { throw new System.NotImplementedException(); }
-    }
-
-    public class SmuVPulseSweepRangePredicate : ISmuVsRangePredicate
-    {
-        public SmuVPulseSweepRangePredicate(SmuTraits traits, SmuVsRanging ranging, double pulseBase, double start, double stop) { throw new System.NotImplementedException(); }
-    }
-
-    public class SmuISpotRangePredicate : ISmuIsRangePredicate
-    {
-        public SmuISpotRangePredicate(SmuTraits traits, SmuIsRanging ranging) { throw new System.NotImplementedException(); }
-    }
-
-    public class SmuISweepRangePredicate : ISmuIsRangePredicate
-    {
-        public SmuISweepRangePredicate(SmuTraits traits, SmuIsRanging ranging, double start, double stop) { throw new System.NotImplementedException(); }
-    }
-
-    public class SmuIPulseSpotRangePredicate : ISmuIsRangePredicate
-    {
-        public SmuIPulseSpotRangePredicate(SmuTraits traits, SmuIsRanging ranging, double pulseBase) { throw new System.NotImplementedException(); }
-    }
-
-    public class SmuIPulseSweepRangePredicate : ISmuIsRangePredicate
-    {
-        public SmuIPulseSweepRangePredicate(SmuTraits traits, SmuIsRanging ranging, double pulseBase, double start, double stop) { throw new System.NotImplementedException(); }
-    }
-
-    public interface IIndexer
-    {
-        int Count { get; }
-        int Index { get; }
-        int IndexNext();
-    }
-
-    public class NullIndexer : IIndexer
-    {
-        public int Count { get; }
-        public int Index { get; }
-        public int IndexNext() { throw new System.NotImplementedException(); }
-    }
-
-    public class AliasingIndexer : IIndexer
-    {
-        public AliasingIndexer(int count) { throw new System.NotImplementedException(); }
-        public int Count { get; }
-        public int Index { get; }
-        public int IndexNext() { throw new System.NotImplementedException(); }
-    }
-
-    public class LinearInterlacedSweepRangePredicate
-    {
-        public void Predicate(int stepCount, IIndexer interlacing, ref double start, ref double stop) { throw new System.NotImplementedException(); }
-    }
-
-    public class ExponentialInterlacedSweepRangePredicate
-    {
-        public void Predicate(int stepCount, IIndexer interlacing, ref double start, ref double stop) { throw new System.NotImplementedException(); }
     }
 
     public class MultiChannelPortSetup

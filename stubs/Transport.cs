@@ -83,6 +83,8 @@ namespace Agilent.B1500.Transport
 
     public class TracerTestSetup
     {
+        public TracerTestSetup(string name, byte[] content) { throw new System.NotImplementedException(); }
+        public byte[] Content { get; }
         public string Name { get; }
     }
 
@@ -165,6 +167,23 @@ namespace Agilent.B1500.Transport
     {
         public string Textize(PhysicalUnit value) { throw new System.NotImplementedException(); }
     }
+    public class XmlSetWriter : ISetWriter
+    {
+        public XmlSetWriter() { throw new System.NotImplementedException(); }
+        public void Get(string name, ref ISetWriter value) { throw new System.NotImplementedException(); }
+        public void Get(string name, ref ICollectionWriter value) { throw new System.NotImplementedException(); }
+        public void Get<T>(string name, ref IElementWriter<T> value) { throw new System.NotImplementedException(); }
+        public void Save(Stream stream) { throw new System.NotImplementedException(); }
+    }
+
+    public class XmlSetReader : ISetReader
+    {
+        public XmlSetReader(Stream stream) { throw new System.NotImplementedException(); }
+        public void Get(string name, ref ISetReader value) { throw new System.NotImplementedException(); }
+        public void Get(string name, ref ICollectionReader value) { throw new System.NotImplementedException(); }
+        public void Get<T>(string name, ref IElementReader<T> value) { throw new System.NotImplementedException(); }
+    }
+
     /// <summary>
     /// The <c>out</c> forms of the readers' and writers' <c>Get</c>: each hands on to the <c>ref</c> form
     /// with a null start, so a missing set or element comes back as null.
