@@ -222,6 +222,20 @@ namespace Agilent.B1500.DataModels
         IDatumDescriptor this[int index] { get; }
     }
 
+    /// <summary>An ordered list of datum descriptors.</summary>
+    public class DatumDescriptorSet : IDatumDescriptorSet
+    {
+        private readonly IDatumDescriptor[] items;
+
+        public DatumDescriptorSet(IEnumerable<IDatumDescriptor> items)
+        {
+            this.items = new List<IDatumDescriptor>(items).ToArray();
+        }
+
+        public int Count { get { return this.items.Length; } }
+        public IDatumDescriptor this[int index] { get { return this.items[index]; } }
+    }
+
     /// <summary>A ratio of two integers.</summary>
     public struct QuotientInt32
     {

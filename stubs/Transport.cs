@@ -79,6 +79,8 @@ namespace Agilent.B1500.Transport
 
     public class UnitaryXferEntry
     {
+        public UnitaryXferEntry(string name) { throw new System.NotImplementedException(); }
+        public override string ToString() { throw new System.NotImplementedException(); }
     }
 
     public class TracerTestSetup
