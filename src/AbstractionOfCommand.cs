@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 
 using Agilent.B1500.Library;
+using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.Generic.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
@@ -140,5 +141,110 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
   public interface ISmuDirectSamplerFactory
   {
     ISmuDirectSampler Create(ISetupContext context, Smu unit);
+  }
+
+  /// <summary>
+  /// The steps of a secondary sweep: how many there are and which one is applied now.
+  /// </summary>
+  public interface IStepSetting
+  {
+    int StepCount { get; }
+    int StepIndex { get; }
+  }
+
+  public interface ISweepTiming
+  {
+    IQualifiedDouble HoldTime { get; }
+  }
+
+  public interface ISmuMeasurementTiming
+  {
+    IQualifiedDouble HoldTime { get; set; }
+  }
+
+  public interface ISmuPulseBaseSetting
+  {
+    IQualifiedDouble PulseBase { get; set; }
+    IQualifiedDouble[] PulseBases { get; }
+  }
+
+  /// <summary>
+  /// Conforms a pulse timing to the constraints of the channels that share it.
+  /// </summary>
+  public interface ISmuPulseTimingConformable
+  {
+    void ConformToConstraints();
+  }
+
+  /// <summary>
+  /// The pulse timing of one channel; a peak start or end of double.MaxValue means no peak.
+  /// </summary>
+  public interface ISmuPulseChannelTiming
+  {
+    IQualifiedDouble PeakStart { get; }
+    IQualifiedDouble PeakEnd { get; }
+    IQualifiedDouble MinPeriod { get; }
+  }
+
+  public interface ISmuSweepModeSurrogate
+  {
+    void ActForSweepModeChange();
+  }
+
+  /// <summary>
+  /// Widens or replaces the given bounds with the range a channel can put out or measure.
+  /// </summary>
+  public interface ISmuOperationRangePredicate
+  {
+    void PredicateVRange(ref double minimum, ref double maximum);
+    void PredicateIRange(ref double minimum, ref double maximum);
+  }
+
+  public interface ISmuDirectSamplerOperation
+  {
+    bool Operable { get; }
+    int ArmingEventCount { get; set; }
+    double TimeOrigin { get; set; }
+    bool Flush();
+    bool Feed();
+  }
+
+  /// <summary>
+  /// A channel's direct sampling as the common setting drives it; Suspend and Resume return the
+  /// operator so calls can be chained.
+  /// </summary>
+  public interface ISmuDirectSamplingOperator : ServiceInterface.ISmuDirectSampling
+  {
+    ISmuDirectSamplerOperation Operation { get; }
+    ISmuDirectSamplingOperator Suspend();
+    ISmuDirectSamplingOperator Resume();
+  }
+
+  /// <summary>
+  /// Tells the direct samplers how many arming events a sweep gives.
+  /// </summary>
+  public interface ISmuDirectSamplingTriggerOperator
+  {
+    int GetLastArmingEventCount();
+  }
+
+  /// <summary>
+  /// Lists the channels whose direct sampling is driven, each under its data names.
+  /// </summary>
+  public delegate IList<KeyValuePair<ServiceInterface.ISmuDataName, ISmuDirectSamplingOperator>> SmuDirectSamplingEnumeration();
+
+  /// <summary>
+  /// The direct sampling shared by all channels; every call returns the operator so calls can be
+  /// chained.
+  /// </summary>
+  public interface ISmuDirectSamplingCommonOperator : ServiceInterface.ISmuDirectSamplingCommonSetting
+  {
+    ISmuDirectSamplingCommonOperator PresetArming(ISmuDirectSamplingTriggerOperator trigger);
+    ISmuDirectSamplingCommonOperator Charge(SmuDirectSamplingEnumeration enumeration);
+    ISmuDirectSamplingCommonOperator Suspend();
+    ISmuDirectSamplingCommonOperator Resume();
+    ISmuDirectSamplingCommonOperator Sync();
+    ISmuDirectSamplingCommonOperator Index();
+    ISmuDirectSamplingCommonOperator Unindex();
   }
 }

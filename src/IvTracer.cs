@@ -1215,10 +1215,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             IList<int> indices = traces.Keys;
 
             // Assigning to an existing key does not change Keys. Removal only happens at indices
-            // at or above count, which are all at the end, so the loop is affected only there.
-            for (int i = 0; i < indices.Count; i++)
+            // at or above count, which are all at the end, so the loop walks backwards and no key
+            // is skipped after a removal.
+            for (int i = indices.Count; i > 0; )
             {
-                int index = indices[i];
+                int index = indices[--i];
 
                 if (index < count)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 
 namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 {
@@ -8,6 +9,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
     using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
     using Agilent.B1500.InterOpModels;
+    using Agilent.B1500.Instrumentation.Models.Spa.Functions;
+    using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
     using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
     using Agilent.B1500.Transport;
 
@@ -290,5 +293,122 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         }
 
+    }
+
+    /// <summary>
+    /// Pulse base placeholder: the base reads as NaN, settings are dropped and nothing is offered.
+    /// </summary>
+    public class NullSmuPulseBaseSetting : ISmuPulseBaseSetting
+    {
+        IQualifiedDouble ISmuPulseBaseSetting.PulseBase
+        {
+            get { return new FullScaleQualifiedDouble( double.NaN ); }
+
+            set { }
+        }
+
+        IQualifiedDouble[] ISmuPulseBaseSetting.PulseBases
+        {
+            get { return new IQualifiedDouble[0]; }
+        }
+    }
+
+    /// <summary>
+    /// Placeholder for channels that share no pulse timing: there is nothing to conform.
+    /// </summary>
+    public class NullSmuPulseTimingConformity : ISmuPulseTimingConformable
+    {
+        public void ConformToConstraints()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The timing of a channel that does not pulse: no peak (double.MaxValue) and no minimum
+    /// period, so it leaves every constraint of the pulse common setting at its neutral value.
+    /// </summary>
+    public class NullSmuPulseChannelTiming : ISmuPulseChannelTiming
+    {
+        public IQualifiedDouble PeakStart
+        {
+            get { return new FullScaleQualifiedDouble( double.MaxValue ); }
+        }
+
+        public IQualifiedDouble PeakEnd
+        {
+            get { return new FullScaleQualifiedDouble( double.MaxValue ); }
+        }
+
+        public IQualifiedDouble MinPeriod
+        {
+            get { return new FullScaleQualifiedDouble( 0.0 ); }
+        }
+    }
+
+    /// <summary>
+    /// Direct sampling of a staircase measurement, which has none: no delay, no duration, and every
+    /// operation does nothing.
+    /// </summary>
+    public class NullSmuDirectSamplingCommonSetting : ISmuDirectSamplingCommonOperator
+    {
+        public IQualifiedDouble Delay
+        {
+            get { return new FullScaleQualifiedDouble( 0.0 ); }
+        }
+
+        public IQualifiedDouble Duration
+        {
+            get { return new FullScaleQualifiedDouble( 0.0 ); }
+        }
+
+        public ISmuDirectSamplingCommonOperator PresetArming(ISmuDirectSamplingTriggerOperator trigger) { return this; }
+
+        public ISmuDirectSamplingCommonOperator Charge(SmuDirectSamplingEnumeration enumeration) { return this; }
+
+        public ISmuDirectSamplingCommonOperator Suspend() { return this; }
+
+        public ISmuDirectSamplingCommonOperator Resume() { return this; }
+
+        public ISmuDirectSamplingCommonOperator Sync() { return this; }
+
+        public ISmuDirectSamplingCommonOperator Index() { return this; }
+
+        public ISmuDirectSamplingCommonOperator Unindex() { return this; }
+    }
+
+    /// <summary>
+    /// Arithmetic placeholder: no operations, so no data names, columns or operators are added.
+    /// </summary>
+    public class NullArithmeticSetting : IArithmeticChannelSetting
+    {
+        public event EventHandler IdChanged
+        {
+            add { }
+
+            remove { }
+        }
+
+        public int Count
+        {
+            get { return 0; }
+        }
+
+        public ArithmeticBinomialOperation this[int index]
+        {
+            get { throw new ArgumentOutOfRangeException( "index" ); }
+        }
+
+        public int CountEnabled()
+        {
+            return 0;
+        }
+
+        public void Collect(StringCollection data, List<NanDataGenerator> generators)
+        {
+        }
+
+        public void Compose(IList<KeyValuePair<string, IArithmeticOperand>> operands, IList<IList<IArithmeticOperator>> operators)
+        {
+        }
     }
 }

@@ -212,7 +212,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
     #region compliance i
     protected override IDescriptor GetComplianceRange()
-    { return ri.Buffer.Ranging; }
+    { return SmuImRanging.ImAuto; }
 
     protected override void SetComplianceRange(IDescriptor value)
     { return; }

@@ -29,7 +29,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             : base(context)
         {
             this.common = new SmuSecondarySweepCommonSetting(context);
-            this.channel = new SmuIvSecondarySweepChannelSetting(context, unit.ThrowForNull(), SmuOutputMode.Unknown, this.common, pulseTiming);
+            this.channel = new SmuIvSecondarySweepChannelSetting(context, unit.ThrowForNull(), SmuOutputMode.Voltage, this.common, pulseTiming);
             this.sweeping = sweepTiming.ThrowForNull();
             this.measuring = measurementTiming.ThrowForNull();
         }

@@ -291,7 +291,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
     }
 
     private void ReportInterlockOpen(Object sender, EventArgs args) {
-      interlockOpen = null;
+      interlockOpen = new InterlockOpenException();
     }
 
     private void MaskNoError() {
