@@ -20,6 +20,14 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         public DirectSamplingEntry Sampling { get; } = new DirectSamplingEntry();
 
         /// <summary>
+        /// The name of the set that holds all of the tracer's settings.
+        /// </summary>
+        public override string ToString()
+        {
+            return "IvTracer";
+        }
+
+        /// <summary>
         /// An entry named by the set it stands for.
         /// </summary>
         public abstract class Entry
