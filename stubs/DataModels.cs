@@ -58,9 +58,10 @@ namespace Agilent.B1500.DataModels
         private static double Round(double value, double resolution)
         {
             if (!(resolution > 0) || double.IsNaN(value) || double.IsInfinity(value)) return value;
-            // The multiple is rounded again to the resolution's decimals, so 3 * 0.1 gives 0.3.
-            int decimals = Math.Min(15, Math.Max(0, -(int)Math.Floor(Math.Log10(resolution))));
-            return Math.Round(Math.Round(value / resolution) * resolution, decimals);
+            // The multiple is cut to 15 significant digits, so 3 * 0.1 gives 0.3 and 3 * 0.00025 gives 0.00075.
+            double multiple = Math.Round(value / resolution) * resolution;
+            var invariant = System.Globalization.CultureInfo.InvariantCulture;
+            return double.Parse(multiple.ToString("G15", invariant), invariant);
         }
     }
 

@@ -1,4 +1,5 @@
-// Compile skeleton of Agilent.B1500.InterOpModels
+// Stand-in for the maker's interop-model assembly (Agilent.B1500.InterOpModels): the base of objects passed by
+// reference across application domains.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -20,7 +21,12 @@ using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
 
 namespace Agilent.B1500.InterOpModels
 {
+    /// <summary>A marshal-by-reference object whose remoting lifetime never expires.</summary>
     public abstract class AutoMarshalByRefObject : MarshalByRefObject
     {
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
     }
 }

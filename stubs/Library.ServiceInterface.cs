@@ -1,4 +1,5 @@
-// Compile skeleton of Agilent.B1500.Library.ServiceInterface
+// Stand-in for the maker's library service interface (Agilent.B1500.Library.ServiceInterface): the module and
+// profile markers that function-module attributes name.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -20,14 +21,17 @@ using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
 
 namespace Agilent.B1500.Library.ServiceInterface
 {
+    /// <summary>Marks a code module.</summary>
     public class CodeModule
     {
     }
 
+    /// <summary>Marks a data module.</summary>
     public class DataModule
     {
     }
 
+    /// <summary>Marks a private profile.</summary>
     public class PrivateProfile
     {
     }
