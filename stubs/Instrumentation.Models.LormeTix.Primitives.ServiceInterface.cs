@@ -1,4 +1,5 @@
-// Compile skeleton of Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface
+// Stand-in for the maker's Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface assembly:
+// the SMU descriptor interface.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -20,6 +21,7 @@ using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
 
 namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface
 {
+    /// <summary>Names an SMU unit with the qualifier of its model.</summary>
     public interface ISmuDescriptor : IDescriptor
     {
         Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.SmuQualifier Qualifier { get; }
