@@ -88,10 +88,19 @@ namespace Agilent.B1500.Instrumentation.Simulation
             this.ErrorOccurred?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Raises <see cref="InterlockOpened"/>, as the instrument does when its interlock circuit opens.</summary>
+        /// <summary>
+        /// Opens the interlock circuit, as the instrument sees it: every output goes off, and it raises
+        /// <see cref="InterlockOpened"/> and then <see cref="ErrorOccurred"/>, which ends a running measurement.
+        /// </summary>
         public void OpenInterlock()
         {
+            lock (this.sync)
+            {
+                this.outputsOn.Clear();
+            }
+
             this.InterlockOpened?.Invoke(this, EventArgs.Empty);
+            this.ErrorOccurred?.Invoke(this, EventArgs.Empty);
         }
 
         public void AssertOnline()

@@ -134,11 +134,12 @@ namespace IvTracer.Tests
             List<Exception> completions = Completions(setup);
             tracer.PresetFiniteCirculation(1);
 
-            // The tracer listens to the instrument from the first Trace() of a scan to its end.
+            // The tracer listens to the instrument from the first Trace() of a scan to its end; the
+            // scan ends with the block after the interlock opened, not after all three steps.
             Assert.NotEmpty(tracer.Trace().Samples);
             instrument.OpenInterlock();
-            Host.TraceAll(tracer);
 
+            Assert.Empty(Host.TraceAll(tracer));
             Assert.IsType<InterlockOpenException>(Assert.Single(completions));
         }
 
