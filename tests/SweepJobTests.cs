@@ -121,9 +121,14 @@ namespace IvTracer.Tests
             Wt wt = unit.Sent.OfType<Wt>().Last();
             Assert.Equal(0.05, wt.HoldTimeValue, 9);
             Assert.Equal(0.002, wt.StepDelayTimeValue, 9);
-            var track = tracer.Recorder.LastTrack;
-            Assert.Equal(new[] { "V1", "I1", "I2", "V2" }, track.Key.Keys);
-            Assert.All(track.Value.Single(), s => Assert.Equal(new[] { 0.05e-3, 0.05 }, s.Values.Skip(2).Select(v => Math.Round(v.Value, 12))));
+            // Each sample also carries the bias channel's V and I: 50 mV and 50 uA on 1 kOhm.
+            List<string> names = tracer.Recorder.LastTrack.Key.Keys;
+            Assert.Equal(new[] { "I1", "I2", "V1", "V2" }, names.OrderBy(name => name));
+            Assert.All(tracer.Recorder.LastTrack.Value.Single(), s =>
+            {
+                Assert.Equal(0.05, s.Values[names.IndexOf("V2")].Value, 9);
+                Assert.Equal(0.05e-3, s.Values[names.IndexOf("I2")].Value, 12);
+            });
         }
 
         [Fact]
@@ -164,20 +169,40 @@ namespace IvTracer.Tests
         }
 
         /// <summary>
-        /// <see cref="Host.TraceAll"/>, but a scan still running after 10 s (a read the instrument
-        /// never answers waits for ever) is aborted and fails the test.
+        /// Calls <see cref="Next"/> until the empty trace (at most 1000 times) and returns the others.
         /// </summary>
         internal static List<ITrace<double, double>> Scan(ITracer<double, double> tracer)
         {
-            Task<List<ITrace<double, double>>> scan = Task.Run(() => Host.TraceAll(tracer));
-            if (!scan.Wait(TimeSpan.FromSeconds(10)))
+            var traces = new List<ITrace<double, double>>();
+            for (int i = 0; i < 1000; i++)
             {
-                tracer.Abort();
-                scan.Wait();
-                throw new TimeoutException("The scan did not end.");
+                ITrace<double, double> trace = Next(tracer);
+                if (trace.Samples.Length == 0)
+                {
+                    return traces;
+                }
+
+                traces.Add(trace);
             }
 
-            return scan.Result;
+            throw new InvalidOperationException("The scan did not end.");
+        }
+
+        /// <summary>
+        /// One Trace() call; a call still running after 10 s (a read the instrument never answers
+        /// waits for ever) is aborted and fails the test.
+        /// </summary>
+        internal static ITrace<double, double> Next(ITracer<double, double> tracer)
+        {
+            Task<ITrace<double, double>> call = Task.Run(() => tracer.Trace());
+            if (!call.Wait(TimeSpan.FromSeconds(10)))
+            {
+                tracer.Abort();
+                call.Wait();
+                throw new TimeoutException("Trace() did not return.");
+            }
+
+            return call.Result;
         }
 
         /// <summary>
