@@ -2,23 +2,12 @@
 // provider and setup bases (with the setup's package image), the channel unit option and the shared setting names.
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Transport;
 using Agilent.B1500.Library;
-using Agilent.B1500.InterOpModels;
-using Agilent.B1500.Instrumentation.Models.Generic.Intrinsics;
-using Agilent.B1500.Instrumentation.Models.Generic.Primitives;
-using Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics;
-using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
-using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
-using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
-using Agilent.B1500.Instrumentation.Models.Spa.Functions;
-using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
-using Agilent.B1500.Test.Methods.TracerTest;
 using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.TracerTest
