@@ -179,11 +179,8 @@ namespace Agilent.B1500.Instrumentation.Simulation
                     case Cmm cmm:
                         this.reports[cmm.Channel.Number] = cmm.Mode;
                         break;
-                    case Wv wv:
-                        this.SetSweep(wv.Channel, true, wv.Mode, wv.Start, wv.Stop, wv.Step, wv.Compliance);
-                        break;
-                    case Wi wi:
-                        this.SetSweep(wi.Channel, false, wi.Mode, wi.Start, wi.Stop, wi.Step, wi.Compliance);
+                    case StaircaseSweepCommand sweep:
+                        this.SetSweep(sweep.Channel, sweep is Wv, sweep.Mode, sweep.Start, sweep.Stop, sweep.Step, sweep.Compliance);
                         break;
                     case Dv dv:
                         this.sources[dv.Channel.Number] = new Source(true, dv.Source, dv.Compliance);
