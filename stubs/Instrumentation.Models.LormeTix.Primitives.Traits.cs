@@ -312,68 +312,60 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
     {
     }
 
-    // The range predicates keep their arguments; nothing reads them yet.
+    // The range predicates are only made and handed on; nothing asks them anything.
     public class SmuVSpotRangePredicate : ISmuVsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuVSpotRangePredicate(SmuTraits traits, SmuVsRanging ranging)
-            => this.arguments = new object[] { traits, ranging };
+        {
+        }
     }
 
     public class SmuVSweepRangePredicate : ISmuVsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuVSweepRangePredicate(SmuTraits traits, SmuVsRanging ranging, double start, double stop)
-            => this.arguments = new object[] { traits, ranging, start, stop };
+        {
+        }
     }
 
     public class SmuVPulseSpotRangePredicate : ISmuVsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuVPulseSpotRangePredicate(SmuTraits traits, SmuVsRanging ranging, double pulseBase)
-            => this.arguments = new object[] { traits, ranging, pulseBase };
+        {
+        }
     }
 
     public class SmuVPulseSweepRangePredicate : ISmuVsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuVPulseSweepRangePredicate(SmuTraits traits, SmuVsRanging ranging, double pulseBase, double start, double stop)
-            => this.arguments = new object[] { traits, ranging, pulseBase, start, stop };
+        {
+        }
     }
 
     public class SmuISpotRangePredicate : ISmuIsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuISpotRangePredicate(SmuTraits traits, SmuIsRanging ranging)
-            => this.arguments = new object[] { traits, ranging };
+        {
+        }
     }
 
     public class SmuISweepRangePredicate : ISmuIsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuISweepRangePredicate(SmuTraits traits, SmuIsRanging ranging, double start, double stop)
-            => this.arguments = new object[] { traits, ranging, start, stop };
+        {
+        }
     }
 
     public class SmuIPulseSpotRangePredicate : ISmuIsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuIPulseSpotRangePredicate(SmuTraits traits, SmuIsRanging ranging, double pulseBase)
-            => this.arguments = new object[] { traits, ranging, pulseBase };
+        {
+        }
     }
 
     public class SmuIPulseSweepRangePredicate : ISmuIsRangePredicate
     {
-        private readonly object[] arguments;
-
         public SmuIPulseSweepRangePredicate(SmuTraits traits, SmuIsRanging ranging, double pulseBase, double start, double stop)
-            => this.arguments = new object[] { traits, ranging, pulseBase, start, stop };
+        {
+        }
     }
 }

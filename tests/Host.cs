@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 using Agilent.B1500.DataModels;
@@ -53,6 +54,30 @@ namespace IvTracer.Tests
         public static IQualifiedDouble Q(double value)
         {
             return new FullScaleQualifiedDouble(value);
+        }
+
+        /// <summary>
+        /// SMU1 sweeps 0, 0.5, 1 V (10 mA compliance) as the primary sweep; SMU2 is the secondary
+        /// sweep, 0 to 1 V in the given number of steps.
+        /// </summary>
+        public static IIvTracer<double, double> Sweep(IvTracerTestSetup setup, int secondarySteps)
+        {
+            IIvTracer<double, double> tracer = Rows(setup, "SMU1", "SMU2");
+            tracer.ChannelConfiguration[1].Function = new Descriptor("SECONDARY_SWEEP");
+            tracer.PrimarySweep.Common.StepCount = new IntegralQualifiedDouble(3);
+            tracer.PrimarySweep.Channel.Function.Stop = Q(1.0);
+            tracer.PrimarySweep.Channel.Function.Compliance = Q(0.01);
+            tracer.SecondarySweep.Common.StepCount = new IntegralQualifiedDouble(secondarySteps);
+            tracer.SecondarySweep.Channel.Function.Stop = Q(1.0);
+            return tracer;
+        }
+
+        /// <summary>The exception (null for none) of every TracingCompleted the setup raises.</summary>
+        public static List<Exception> Completions(IvTracerTestSetup setup)
+        {
+            var completions = new List<Exception>();
+            setup.TracingCompleted += (sender, args) => completions.Add(args.Exception);
+            return completions;
         }
 
         /// <summary>

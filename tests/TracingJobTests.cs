@@ -23,7 +23,7 @@ namespace IvTracer.Tests
             var instrument = Host.Online();
             instrument.SetResistance(1, 2200);
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 1);
+            var tracer = Host.Sweep(setup, 1);
             tracer.Arithmetics[0] = new ArithmeticBinomialOperation("R")
             {
                 Unit = PhysicalUnit.Parse("Ohm"),
@@ -47,8 +47,8 @@ namespace IvTracer.Tests
         {
             Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 2);
-            List<Exception> completions = Completions(setup);
+            var tracer = Host.Sweep(setup, 2);
+            List<Exception> completions = Host.Completions(setup);
             tracer.PresetInfiniteCirculation();
 
             // Two secondary steps a pass: five traces run into the third pass.
@@ -70,8 +70,8 @@ namespace IvTracer.Tests
         {
             Host.Offline();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 2);
-            List<Exception> completions = Completions(setup);
+            var tracer = Host.Sweep(setup, 2);
+            List<Exception> completions = Host.Completions(setup);
             tracer.PresetFiniteCirculation(1);
 
             List<ITrace<double, double>> traces = Host.TraceAll(tracer);
@@ -99,7 +99,7 @@ namespace IvTracer.Tests
         {
             Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 1);
+            var tracer = Host.Sweep(setup, 1);
             tracer.Arithmetics[0] = new ArithmeticBinomialOperation("R")
             {
                 Arithmetic = ArithmeticBinomialOperation.Arithmetics.Division,
@@ -130,8 +130,8 @@ namespace IvTracer.Tests
         {
             var instrument = Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 3);
-            List<Exception> completions = Completions(setup);
+            var tracer = Host.Sweep(setup, 3);
+            List<Exception> completions = Host.Completions(setup);
             tracer.PresetFiniteCirculation(1);
 
             // The tracer listens to the instrument from the first Trace() of a scan to its end; the
@@ -141,30 +141,6 @@ namespace IvTracer.Tests
 
             Assert.Empty(Host.TraceAll(tracer));
             Assert.IsType<InterlockOpenException>(Assert.Single(completions));
-        }
-
-        /// <summary>
-        /// SMU1 sweeps 0, 0.5, 1 V (10 mA compliance) as the primary sweep; SMU2 is the secondary
-        /// sweep, 0 to 1 V in the given number of steps.
-        /// </summary>
-        private static IIvTracer<double, double> Sweep(IvTracerTestSetup setup, int secondarySteps)
-        {
-            IIvTracer<double, double> tracer = Host.Rows(setup, "SMU1", "SMU2");
-            tracer.ChannelConfiguration[1].Function = new Descriptor("SECONDARY_SWEEP");
-            tracer.PrimarySweep.Common.StepCount = new IntegralQualifiedDouble(3);
-            tracer.PrimarySweep.Channel.Function.Stop = Host.Q(1.0);
-            tracer.PrimarySweep.Channel.Function.Compliance = Host.Q(0.01);
-            tracer.SecondarySweep.Common.StepCount = new IntegralQualifiedDouble(secondarySteps);
-            tracer.SecondarySweep.Channel.Function.Stop = Host.Q(1.0);
-            return tracer;
-        }
-
-        /// <summary>The exception (null for none) of every TracingCompleted the setup raises.</summary>
-        private static List<Exception> Completions(IvTracerTestSetup setup)
-        {
-            var completions = new List<Exception>();
-            setup.TracingCompleted += (sender, args) => completions.Add(args.Exception);
-            return completions;
         }
 
         private static IIvTracerTestSetup ReloadThroughPackage(IvTracerTestSetup setup)

@@ -33,7 +33,7 @@ namespace IvTracer.Tests
         {
             Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 1);
+            var tracer = Host.Sweep(setup, 1);
             tracer.Arithmetics[0] = Operation("P", arithmetic, lhs, rhs, true);
             Plot(tracer, "P");
 
@@ -47,7 +47,7 @@ namespace IvTracer.Tests
         {
             Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 1);
+            var tracer = Host.Sweep(setup, 1);
             tracer.Arithmetics[0] = Operation("P", Division, "V1", "I1", true);
             tracer.Arithmetics[1] = Operation("Q", Division, "V1", "I1", false);
             tracer.Common.AcquireAllData = true;
@@ -66,7 +66,7 @@ namespace IvTracer.Tests
         {
             Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 1);
+            var tracer = Host.Sweep(setup, 1);
             tracer.Arithmetics[0] = Operation("R", Division, "V1", "I1", true);
             tracer.Arithmetics[1] = Operation("U", Multiplication, "R", "I1", true);
             Plot(tracer, "U");
@@ -83,8 +83,8 @@ namespace IvTracer.Tests
         {
             Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 2);
-            List<Exception> completions = Completions(setup);
+            var tracer = Host.Sweep(setup, 2);
+            List<Exception> completions = Host.Completions(setup);
             tracer.PresetFiniteCirculation(count);
 
             List<ITrace<double, double>> traces = Host.TraceAll(tracer);
@@ -98,8 +98,8 @@ namespace IvTracer.Tests
         {
             Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 2);
-            List<Exception> completions = Completions(setup);
+            var tracer = Host.Sweep(setup, 2);
+            List<Exception> completions = Host.Completions(setup);
             tracer.PresetFiniteCirculation(1);
             tracer.Trace();
 
@@ -122,8 +122,8 @@ namespace IvTracer.Tests
         {
             var instrument = Host.Online();
             var setup = Host.NewSetup();
-            var tracer = Sweep(setup, 3);
-            List<Exception> completions = Completions(setup);
+            var tracer = Host.Sweep(setup, 3);
+            List<Exception> completions = Host.Completions(setup);
             tracer.PresetFiniteCirculation(1);
             Assert.NotEmpty(tracer.Trace().Samples);
 
@@ -141,22 +141,6 @@ namespace IvTracer.Tests
             }
         }
 
-        /// <summary>
-        /// SMU1 sweeps 0, 0.5, 1 V (10 mA compliance) as the primary sweep; SMU2 is the secondary
-        /// sweep, 0 to 1 V in the given number of steps.
-        /// </summary>
-        private static IIvTracer<double, double> Sweep(IvTracerTestSetup setup, int secondarySteps)
-        {
-            IIvTracer<double, double> tracer = Host.Rows(setup, "SMU1", "SMU2");
-            tracer.ChannelConfiguration[1].Function = new Descriptor("SECONDARY_SWEEP");
-            tracer.PrimarySweep.Common.StepCount = new IntegralQualifiedDouble(3);
-            tracer.PrimarySweep.Channel.Function.Stop = Host.Q(1.0);
-            tracer.PrimarySweep.Channel.Function.Compliance = Host.Q(0.01);
-            tracer.SecondarySweep.Common.StepCount = new IntegralQualifiedDouble(secondarySteps);
-            tracer.SecondarySweep.Channel.Function.Stop = Host.Q(1.0);
-            return tracer;
-        }
-
         /// <summary>Plots V1 against the named column, one pass.</summary>
         private static void Plot(IIvTracer<double, double> tracer, string y)
         {
@@ -167,13 +151,6 @@ namespace IvTracer.Tests
         private static ArithmeticBinomialOperation Operation(string id, ArithmeticBinomialOperation.Arithmetics arithmetic, string lhs, string rhs, bool enabled)
         {
             return new ArithmeticBinomialOperation(id) { Arithmetic = arithmetic, Lhs = lhs, Rhs = rhs, Enabled = enabled };
-        }
-
-        private static List<Exception> Completions(IvTracerTestSetup setup)
-        {
-            var completions = new List<Exception>();
-            setup.TracingCompleted += (sender, args) => completions.Add(args.Exception);
-            return completions;
         }
 
         private static IEnumerable<IDescriptor> Names(IDescriptorSet data)
