@@ -80,9 +80,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         protected SmuBiasChannelSetting(ISetupContext context, Smu smu, ISmuDirectSamplerFactory samplerFactory)
             : base(context, smu)
         {
-            // These commands start out aimed at the constructor's unit; ConformToUnit rebuilds or
-            // retargets them when the unit changes.
-            ssr = new Command<Ssr>(new Ssr(smu.Channel, Switch.Off));
+            // These commands start out aimed at the constructor's unit, with no ssr for an AsHrSmu
+            // unit; ConformToUnit rebuilds or retargets them when the unit changes.
+            ssr = smu is AsHrSmu ? null : new Command<Ssr>(new Ssr(smu.Channel, Switch.Off));
             fl = new Command<Fl>(new Fl(Switch.Off, new[] { smu.Channel }));
             cmm = new Command<Cmm>();
             cmm.Buffer.Channel = smu.Channel;
@@ -108,8 +108,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             : base(x)
         {
             // ssr may be null for AsHrSmu units, so it is cloned only when present. The sampling
-            // pair and the polarity filter are assigned by reference, so the copy shares them with
-            // the original.
+            // pair is assigned by reference, so the copy shares it with the original; the copy
+            // gets its own polarity filter with the same limitation.
             ssr = x.ssr == null ? null : x.ssr.Clone();
             fl = x.fl.Clone();
             cmm = x.cmm.Clone();
@@ -117,7 +117,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             ri = x.ri.Clone();
             rv = x.rv.Clone();
             sampling = x.sampling;
-            polarityFilter = x.polarityFilter;
+            polarityFilter = new PolarityFilter { LimitationByPolarity = x.polarityFilter.LimitationByPolarity };
         }
 
 

@@ -441,6 +441,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             IElementWriter<SmuOutputFunction> function = null;
             xfer.IO.Get<SmuOutputFunction>(xfer.Entry.Function.ToString(), out function);
             function.Write(new EnumTextizer<SmuOutputFunction>(), this.function);
+
+            ISetWriter optionIo = null;
+            xfer.IO.Get(xfer.Entry.Options.ToString(), out optionIo);
+            this.unitOption.Write(Xfer.Argue<ISetWriter, TracerSettingXferEntry.ChannelUnitOptionEntry>(optionIo, xfer.Entry.Options));
         }
         #endregion
 
@@ -476,12 +480,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             string candidate = this.unit.IName;
             this.unit.IName = value;
 
-            // When the new current name equals the voltage name, the current name goes back to
-            // what it was and the result is empty. The two names of one unit therefore never end
-            // up equal through this path.
+            // When the new current name equals the voltage name, the two names trade places, as
+            // in ShiftVName, and the result is empty.
             if (this.unit.VName == this.unit.IName)
             {
-                this.unit.IName = candidate;
+                this.unit.VName = candidate;
                 return string.Empty;
             }
 

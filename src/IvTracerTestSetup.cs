@@ -40,12 +40,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             tracer = new IvTracer( Typesafe.ThrowForNull( context ) ); tracer.Completed += CompleteTracing;
         }
         
-        /// <summary>
-        /// The tracking argument is not applied here; tracking is set only through ApplyTracking.
-        /// </summary>
         public IvTracerTestSetup(ISetupContext context, TraceTracking tracking) : base(new IvTracerTestSetupProfile())
         {
-            tracer = new IvTracer( Typesafe.ThrowForNull( context ) ); tracer.Completed += CompleteTracing;
+            tracer = new IvTracer( Typesafe.ThrowForNull( context ) ); tracer.SetTracking( tracking ); tracer.Completed += CompleteTracing;
         }
 
         /// <summary>

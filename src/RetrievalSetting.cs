@@ -91,9 +91,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         public int StepCount
         {
-            // Step numbering interleaves duplex passes; with stepCount 3, duplexCount 2 and
-            // duplexIndex 1 this yields 3*2+1 = 7. With duplexCount 0 it reduces to duplexIndex.
-            get { return stepCount * duplexCount + duplexIndex; } 
+            // Step numbering interleaves duplex passes, so stepCount 3 with duplexCount 2 holds
+            // 3*2 = 6 steps, whichever pass is running.
+            get { return stepCount * duplexCount; } 
         }
 
         public int StepIndex

@@ -72,8 +72,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 		protected SmuPrimarySweepChannelSetting(ISetupContext context, Smu smu,
 				ISmuSweepPredicate stepping, ISmuDirectSamplerFactory samplerFactory)
 				: base(context, smu) {
-			this.ssr = new Command<Ssr>(
-				new Ssr(smu.Channel, Switch.Off));
+			this.ssr = ((smu as AsHrSmu) == null)
+				? new Command<Ssr>(
+						new Ssr(smu.Channel, Switch.Off))
+				: null;
 			this.fl = new Command<Fl>(
 				new Fl(Switch.Off, new Channel[] { smu.Channel }));
 			this.cmm = new Command<Cmm>();
@@ -97,8 +99,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 		}
 
 		/// <summary>
-		/// Commands are cloned so the copy can change them on its own, while stepping, sampling and
-		/// the polarity filter are shared with the source.
+		/// Commands are cloned so the copy can change them on its own, while stepping and sampling
+		/// are shared with the source; the copy gets its own polarity filter with the same limitation.
 		/// </summary>
 		protected SmuPrimarySweepChannelSetting(SmuPrimarySweepChannelSetting x)
 				: base(x) {
@@ -110,7 +112,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 			this.rv = Typesafe.Clone(x.rv);
 			this.stepping = x.stepping;
 			this.sampling = x.sampling;
-			this.polarityFilter = x.polarityFilter;
+			this.polarityFilter = new PolarityFilter { LimitationByPolarity = x.polarityFilter.LimitationByPolarity };
 		}
 
 		IDescriptor ISmuPrimarySweepChannelSetting.SweepRange {

@@ -305,8 +305,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             Typesafe.ThrowForNull(channels);
 
             // This overload has no arithmetic channels. The expression setting is reset to the
-            // null setting so a previous one is not applied in Read. The NaN reader from an
-            // earlier arithmetic preset is not rebuilt here, though.
+            // null setting so a previous one is not applied in Read, and Align empties the NaN
+            // reader of an earlier arithmetic preset.
             this.arithmetics = new NullArithmeticSetting();
             bool updated = false;
 
@@ -591,9 +591,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // so the change check compares against the previous layout.
             var m = this.monitor.DatumDscrs;
             var s = this.source.DatumDscrs;
+            var a = this.arithmetic.DatumDscrs;
             var i = this.indexing;
             this.monitor = new DataFmtAscH13DReader(this.cuio, decoders.ToArray());
             this.source = new ChannelDataGeneratorSet(generators.ToArray());
+            this.arithmetic = new NanDataGeneratorSet();
             // The indexing is passed by reference, so a copy is taken first. Index overwrites X
             // and Y in place.
             Index(datum, decoders, generators, ref this.indexing);
@@ -601,7 +603,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // whether the column layout or the X/Y positions differ from before. Descriptors are
             // compared by name and unit, not by reference, because new reader objects are always
             // built.
-            updated |= !IsIdentical(this.monitor.DatumDscrs, m) || !IsIdentical(this.source.DatumDscrs, s) || !this.indexing.Equals(i);
+            updated |= !IsIdentical(this.monitor.DatumDscrs, m) || !IsIdentical(this.source.DatumDscrs, s) || !IsIdentical(this.arithmetic.DatumDscrs, a) || !this.indexing.Equals(i);
 
             return units.ToArray();
         }

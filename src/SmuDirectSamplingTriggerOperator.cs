@@ -35,9 +35,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 		}
 
 		public int ClipArmingEventCount(int value) {
-			// Clips into the range 1 to the step count. With no primary channel the result is
-			// always 1.
-			return Math.Min(Math.Max(1, value), primary.Channel.IsNull ? 1 :  primary.Common.StepCount);
+			// Clips into the range 1 to the interlaced step count, as TestArmingEventCount allows.
+			// With no primary channel the result is always 1.
+			return Math.Min(Math.Max(1, value), primary.Channel.IsNull ? 1 :  primary.InterlacedStepCount);
 		}
 
 		public int GetLastArmingEventCount() {

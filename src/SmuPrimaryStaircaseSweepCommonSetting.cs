@@ -34,12 +34,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
 		protected override void CollectSetting(List<ICommandCache> commands)
 		{
-			// With no interlacing, or nothing cached, no command is queued; the interlaced copy is
-			// only resynced from a cleared cache.
+			// With no interlacing, or nothing cached, the full-step command is queued; the
+			// interlaced copy is only resynced from a cleared cache.
 			if ((this.indexer.Count < 2) || !this.mcwsParams.Cached) {
 				if (!this.mcwsParams.BufferEquals(this.interlaced)) {
 					this.interlaced = new Command<McwsParams>(this.mcwsParams.ClearCache());
 				}
+				commands.Add(this.mcwsParams);
 			}
 			else {
 				// The first pass queues the full-step command, copying anew only when the buffers
@@ -52,6 +53,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 				else {
 					// Later passes run one step fewer, matching GetInterlacedStepCount.
 					this.interlaced.Buffer.NumOfStep = this.mcwsParams.Buffer.NumOfStep - 1;
+					commands.Add(this.interlaced);
 				}
 			}
 		}

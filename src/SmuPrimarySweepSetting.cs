@@ -33,8 +33,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             staircase = new SmuPrimaryStaircaseSweepCommonSetting(context, this);
             pulse = new SmuPrimaryPulseSweepCommonSetting(context, this);
-            // The staircase setting starts as the active common setting. The pulse setting is
-            // built but never becomes active here.
+            // The staircase setting starts as the active common setting; Pulsed switches to the
+            // pulse setting.
             common = staircase;
             spot = new SmuStaircaseSpotCommonSetting(context);
             channel = new SmuIvPrimarySweepChannelSetting(context, Typesafe.ThrowForNull(unit), SmuOutputMode.Voltage, this, pulseTiming);
@@ -50,14 +50,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         public bool Pulsed
         {
-            get { return false; }
+            get { return common == pulse; }
             set 
             {
-                // Pulsed always reads false. Any assignment, true or false, copies the current
-                // sweep mode into the staircase setting and replaces the spot setting, so the
-                // staircase mode is forced back on.
-                common = staircase.CopyModeFrom(common);
-                spot = new SmuStaircaseSpotCommonSetting(Context);
+                // The chosen setting, pulse or staircase, takes over the current sweep mode and
+                // gets a spot setting of its kind.
+                common = (value ? (SmuPrimarySweepCommonSetting)pulse : staircase).CopyModeFrom(common);
+                spot = value ? new SmuPulseSpotCommonSetting(Context) : (SmuSpotCommonSetting)new SmuStaircaseSpotCommonSetting(Context);
             }
         }
 

@@ -180,7 +180,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 && this.watSource.Cached
                 && this.watMonitor.Cached
                 && this.wm.Cached
-                && this.ait.Cached;
+                && this.ait.Cached
+                && this.wt.Cached;
         }
 
         #endregion
@@ -204,10 +205,12 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         void ISmuPulseTimingConformable.ConformToConstraints()
         {
             // Order matters here: the period is raised to the channel minimum first, so the
-            // aperture is clipped against the final period, then against the earliest peak end.
+            // aperture is clipped against the final period, then against the earliest peak end,
+            // and the delay is pulled back inside the peak last.
             this.ConformPeriodToMinPeriod();
             this.ConformApertureTimeToPeriod();
             this.ConformApertureTimeToFirstPeakEnd();
+            this.ConformMeasurementDelayToApertureTime();
         }
 
         #endregion
@@ -278,8 +281,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         #region InstrumentalSetting members
 
         /// <summary>
-        /// The commands are collected in this order. wt is collected here but not checked by
-        /// TestStillness.
+        /// The commands are collected in this order.
         /// </summary>
         protected override void CollectSetting(List<ICommandCache> commands)
         {
@@ -339,8 +341,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             get { return ((Ait)this.ait.Buffer).Coeff * 50e-6; }
             // Adds one fifth of a step before truncating, so values at or above 0.8 of a step
             // round up. For example, 90e-6 becomes (90+10)/50, truncated to 2, giving 100 us,
-            // while 80e-6 becomes 1, giving 50 us.
-            set { ((Ait)this.ait.Buffer).Coeff = (int)((value + (50e-6 / 5.0)) / 50e-6); }
+            // while 80e-6 becomes 1, giving 50 us. The coefficient is at least 1, so 10 us and
+            // 20 us give 50 us.
+            set { ((Ait)this.ait.Buffer).Coeff = Math.Max(1, (int)((value + (50e-6 / 5.0)) / 50e-6)); }
         }
 
         private class AitHsTime
@@ -550,6 +553,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             if (this.ApertureTimeSetting > ctApertureEnd)
             {
                 this.ApertureTimeSetting = ctApertureEnd;
+                // Rounding to 50 us steps can land above the cap; one step less keeps it below.
+                if (Round(this.ApertureTimeSetting, AitHsTime.Resolution) > ctApertureEnd)
+                {
+                    this.ApertureTimeSetting = ctApertureEnd - 50e-6;
+                }
             }
         }
 
@@ -561,6 +569,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             if (this.ApertureTimeSetting > ctApertureEnd)
             {
                 this.ApertureTimeSetting = ctApertureEnd;
+                if (Round(this.ApertureTimeSetting, AitHsTime.Resolution) > ctApertureEnd)
+                {
+                    this.ApertureTimeSetting = ctApertureEnd - 50e-6;
+                }
             }
         }
 

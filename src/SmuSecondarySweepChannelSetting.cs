@@ -33,9 +33,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 :base(x)
             {
                 stepping = x.stepping;
-                // The copy shares the source's stepping and polarity filter objects instead of
-                // creating new ones.
-                polarityFilter = x.polarityFilter;
+                // The copy shares the source's stepping object; it gets its own polarity filter
+                // with the same limitation.
+                polarityFilter = new PolarityFilter { LimitationByPolarity = x.polarityFilter.LimitationByPolarity };
             }
         #endregion
     	#region Implementation of ISmuSecondarySweepChannelSetting

@@ -344,9 +344,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             if (this.ApertureTimeSetting * 0.00005 > upper)
             {
                 // Truncation keeps the span within the limit; for example 4.968 ms / 50 µs gives
-                // 99. When the step time is under 82 µs the result is 0, below the usual minimum
-                // of 1.
-                this.ApertureTimeSetting = (int)(upper / 0.00005);
+                // 99. The coefficient stays at least 1, even for a step time under 82 µs.
+                this.ApertureTimeSetting = System.Math.Max(1, (int)(upper / 0.00005));
             }
         }
 

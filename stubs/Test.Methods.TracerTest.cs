@@ -241,6 +241,18 @@ namespace Agilent.B1500.Test.Methods.TracerTest
             }
         }
 
+        /// <summary>Writes the option set that the reading constructor takes.</summary>
+        public void Write(XferArgs<ISetWriter, TracerSettingXferEntry.ChannelUnitOptionEntry> xfer)
+        {
+            IElementWriter<int> order = null;
+            xfer.IO.Get(xfer.Entry.Order.ToString(), ref order);
+            order.Write(new IntTextizer(), this.Order);
+
+            IElementWriter<string> models = null;
+            xfer.IO.Get(xfer.Entry.Models.ToString(), ref models);
+            models.Write(string.Join(",", this.Models));
+        }
+
         public int Order { get; }
         public IList<string> Models { get; }
     }

@@ -36,7 +36,7 @@ namespace IvTracer.Tests
         [InlineData(1, "V", "V1", "V2/I1", "V1/I2")] // a row's name taken: it gets the released one
         [InlineData(1, "I", "I1", "V1/I2", "V2/I1")]
         [InlineData(0, "V", "I1", "I1/V1", "V2/I2")] // the row's own other name: the two trade places
-        [InlineData(0, "I", "V1", "V1/I1", "V2/I2")] // the current name set to the row's voltage name: refused
+        [InlineData(0, "I", "V1", "I1/V1", "V2/I2")]
         public void DataNamesStayUniqueAcrossAndWithinRows(int row, string which, string name, string first, string second)
         {
             Host.Online();
@@ -54,6 +54,27 @@ namespace IvTracer.Tests
             Assert.Equal(first, tracer.ChannelConfiguration[0].VName + "/" + tracer.ChannelConfiguration[0].IName);
             Assert.Equal(second, tracer.ChannelConfiguration[1].VName + "/" + tracer.ChannelConfiguration[1].IName);
             Assert.Equal((first + "/" + second).Split('/').OrderBy(data => data), SetupJobTests.Names(tracer.ScopeSetting.Data.X).OrderBy(data => data));
+        }
+
+        [Fact]
+        public void ACopiedChannelSettingGetsItsOwnPolarityLimit()
+        {
+            Host.Online();
+            IIvTracer<double, double> tracer = Host.Rows(Host.NewSetup(), "SMU1", "SMU2", "SMU3");
+            tracer.ChannelConfiguration[1].Function = new Descriptor("SECONDARY_SWEEP");
+            object[] originals = { tracer.PrimarySweep.Channel.Function, tracer.SecondarySweep.Channel.Function, tracer.Bias[0].Function };
+            object[] copies =
+            {
+                new SmuPrimaryVPulseSweepChannelSetting((SmuPrimaryVSweepChannelSetting)originals[0]),
+                new SmuSecondaryVStaircaseSweepChannelSetting((SmuSecondaryVSweepChannelSetting)originals[1]),
+                new SmuVStepBiasChannelSetting((SmuVBiasChannelSetting)originals[2]),
+            };
+
+            for (int index = 0; index < copies.Length; index++)
+            {
+                ((IPolarityFilter)copies[index]).LimitationByPolarity = LimitationByPolarity.PositiveOnly;
+                Assert.Equal(LimitationByPolarity.NoLimit, ((IPolarityFilter)originals[index]).LimitationByPolarity);
+            }
         }
 
         [Theory]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 
 using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
 using Agilent.B1500.Instrumentation.Simulation;
 using Agilent.B1500.Test.Methods.TracerTest.LormeTix;
 using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
@@ -130,6 +131,8 @@ namespace IvTracer.Tests
             ITracer<double, double> recalled = other.Tracer;
             Assert.Equal(1e-3, recalled.Tracker.RecallAt(0).Value[0][10].Y.Value, 12);
             Assert.Equal(1e-3, recalled.Exposure.RecallAt(0).Value[0][10].Y.Value, 12);
+            ITracer<double, double> handed = new IvTracerTestSetup(Setup.GlobalContext, setup.Tracer.GetTracking()).Tracer;
+            Assert.Equal(1e-3, handed.Tracker.RecallAt(0).Value[0][10].Y.Value, 12);
 
             ITracer<double, double> loaded = Load(Image(setup)).Tracer;
             Assert.Equal(new[] { "V1", "I1" }, loaded.Tracker.RecallAt(0).Key.Keys);
@@ -185,6 +188,13 @@ namespace IvTracer.Tests
             Assert.Equal("SMU4 V2/I2 V BIAS", Describe(tracer.ChannelConfiguration[1]));
             Assert.Equal("SMU3", tracer.PrimarySweep.Channel.Unit.Name);
             Assert.Equal("SMU4", tracer.Bias[0].Unit.Name);
+
+            // The options are saved again with the loaded setup.
+            var document = new XmlDocument();
+            document.Load(new MemoryStream(Image(loaded)));
+            XmlNode options = document.SelectSingleNode("//collection[@name='Channel']/set[@name='Assignment']/set[@name='Options']");
+            Assert.Equal("1", options.SelectSingleNode("element[@name='Order']/@text").Value);
+            Assert.Equal("MPSMU", options.SelectSingleNode("element[@name='Models']/@text").Value);
         }
 
         internal static string Describe(ISmuChannelAssignment row)
@@ -245,9 +255,9 @@ namespace IvTracer.Tests
             for (int index = 0; index < options.Length; index++)
             {
                 string[] parts = options[index].Split(':');
-                XmlElement set = Child(rows[index], "set", "Options", null);
-                Child(set, "element", "Order", parts[0]);
-                Child(set, "element", "Models", parts[1]);
+                XmlNode set = rows[index].SelectSingleNode("set[@name='Options']");
+                ((XmlElement)set.SelectSingleNode("element[@name='Order']")).SetAttribute("text", parts[0]);
+                ((XmlElement)set.SelectSingleNode("element[@name='Models']")).SetAttribute("text", parts[1]);
             }
 
             using (var stream = new MemoryStream())
@@ -255,19 +265,6 @@ namespace IvTracer.Tests
                 document.Save(stream);
                 return stream.ToArray();
             }
-        }
-
-        private static XmlElement Child(XmlNode parent, string kind, string name, string text)
-        {
-            XmlElement child = parent.OwnerDocument.CreateElement(kind);
-            child.SetAttribute("name", name);
-            if (text != null)
-            {
-                child.SetAttribute("text", text);
-            }
-
-            parent.AppendChild(child);
-            return child;
         }
 
         private sealed class Options : ITracerTestOptions

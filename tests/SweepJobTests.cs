@@ -118,6 +118,7 @@ namespace IvTracer.Tests
             Scan(tracer);
 
             Assert.Equal(10, unit.Sent.OfType<AitHsManual>().Last().Coeff);
+            Assert.Equal(3, unit.Sent.OfType<McwsParams>().Last().NumOfStep);
             Wt wt = unit.Sent.OfType<Wt>().Last();
             Assert.Equal(0.05, wt.HoldTimeValue, 9);
             Assert.Equal(0.002, wt.StepDelayTimeValue, 9);
@@ -129,12 +130,17 @@ namespace IvTracer.Tests
                 Assert.Equal(0.05, s.Values[names.IndexOf("V2")].Value, 9);
                 Assert.Equal(0.05e-3, s.Values[names.IndexOf("I2")].Value, 12);
             });
+
+            // A step time too short for any aperture keeps the smallest coefficient, 1.
+            tracer.Common.Step.StepTime = Host.Q(0);
+            Assert.Equal(1, tracer.Common.Step.ApertureTime.Value);
         }
 
         [Fact]
         public void InterlacedPassesMergeIntoOneCurvePerPolarityLeg()
         {
-            Host.Online();
+            var unit = new RecordingUnit();
+            Setup.GlobalContext = new SetupContext(unit);
             var tracer = Host.Rows(Host.NewSetup(), "SMU1");
             tracer.PrimarySweep.Common.StepCount = new IntegralQualifiedDouble(5);
             tracer.PrimarySweep.Common.InterlacingCount = new IntegralQualifiedDouble(2);
@@ -151,6 +157,8 @@ namespace IvTracer.Tests
             Assert.Equal(volts, traces[2].Samples.Select(s => Math.Round(s.X, 9)));
             Assert.Equal(volts.Select(v => -v), traces[3].Samples.Select(s => Math.Round(s.X, 9)));
             Assert.Equal(volts.Select(v => -v * 1e-3), traces[3].Samples.Select(s => Math.Round(s.Y, 12)));
+            // The sweep parameters go out with 5 steps for pass 0 and one step fewer for pass 1.
+            Assert.Equal(new[] { 5, 4 }, unit.Sent.OfType<McwsParams>().Select(c => c.NumOfStep).Distinct());
         }
 
         [Fact]

@@ -95,6 +95,11 @@ namespace IvTracer.Tests
             Assert.Equal(new[] { 0, 1, 2, 3, 0, 1, 2, 3 }, traces.Select(t => t.Index));
             Assert.Equal(new[] { 1, -1, 1, -1 }, traces.Skip(4).Select(t => Math.Sign(t.Samples.Last().X)));
             Assert.Equal(new[] { 0, 0, 1e-3, 1e-3 }, traces.Skip(4).Select(t => Math.Round(t.Samples.Last().Y, 12)));
+
+            // A retrieval taken on leg 1 still holds 2 steps * 2 legs.
+            var sweep = (ISweepSetting)tracer.PrimarySweep;
+            Assert.Equal(1, sweep.Duplex.IndexNext());
+            Assert.Equal(4, new RetrievalSetting(sweep, (IStepSetting)tracer.SecondarySweep, default(Range<double, double>), false).StepCount);
         }
 
         [Theory]
@@ -191,6 +196,46 @@ namespace IvTracer.Tests
             common.Pulsed = true;
             Wt wt = CollectWt(common);
             Assert.Equal(0.01, wt.DelayTimeValue + wt.StepDelayTimeValue, 9);
+
+            // Once sent, the pulse timing is still until a wt value such as the hold time changes.
+            var pulse = (SmuPulseCommonSetting)((ISmuCommonSetting)common).Pulse;
+            Assert.True(pulse.TestStillness());
+            pulse.HoldTime = Host.Q(0.5);
+            Assert.False(pulse.TestStillness());
+
+            // The primary sweep switches to the pulse sweep and back.
+            var primary = new SmuPrimarySweepSetting(Setup.GlobalContext, pulse);
+            primary.Pulsed = true;
+            Assert.True(primary.Pulsed);
+            Assert.IsType<SmuPrimaryPulseSweepCommonSetting>(primary.Common);
+            primary.Pulsed = false;
+            Assert.IsType<SmuPrimaryStaircaseSweepCommonSetting>(primary.Common);
+        }
+
+        [Fact]
+        public void PulseApertureAndDelayStayInsideTheFirstPeak()
+        {
+            Host.Online();
+            var pulse = new SmuPulseCommonSetting(Setup.GlobalContext);
+            var monitor = (ISmuMonitorCommonSetting)pulse;
+
+            // The offered 10 us aperture takes the smallest 50 us step, not none.
+            monitor.ApertureTime = Host.Q(10e-6);
+            Assert.Equal(50e-6, monitor.ApertureTime.Value, 9);
+
+            // Clipped to a peak ending at 1.49 ms, the aperture takes the 50 us step below it.
+            var peak = new PeakTiming { PeakEnd = Host.Q(1.49e-3) };
+            pulse.Associate(enabled => new ISmuPulseChannelTiming[] { peak });
+            monitor.ApertureTime = Host.Q(2e-3);
+            Assert.Equal(1.45e-3, monitor.ApertureTime.Value, 9);
+
+            // When the peak moves earlier, conforming pulls the delay back so the aperture ends inside it.
+            monitor.ApertureTime = Host.Q(0.5e-3);
+            monitor.ApertureDelay = Host.Q(0.9e-3);
+            peak.PeakEnd = Host.Q(1.0e-3);
+            ((ISmuPulseTimingConformable)pulse).ConformToConstraints();
+            Assert.Equal(0.5e-3, monitor.ApertureTime.Value, 9);
+            Assert.Equal(0.5e-3, monitor.ApertureDelay.Value, 9);
         }
 
         /// <summary>SMU1 sweeps 0 to 0.9 V and back in 4 steps, interlaced 3 times.</summary>
@@ -211,6 +256,14 @@ namespace IvTracer.Tests
             var commands = new List<ICommandCache>();
             common.Collect(commands);
             return commands.Select(c => c.Cache()).OfType<Wt>().Single();
+        }
+
+        /// <summary>The pulse timing of one channel, as the pulse common setting's predicate hands it on.</summary>
+        private sealed class PeakTiming : ISmuPulseChannelTiming
+        {
+            public IQualifiedDouble PeakStart { get; set; } = Host.Q(0);
+            public IQualifiedDouble PeakEnd { get; set; }
+            public IQualifiedDouble MinPeriod { get; set; } = Host.Q(0);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 
 using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
 using Agilent.B1500.Test.Methods.TracerTest.LormeTix;
 using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
 using Xunit;
@@ -59,6 +60,39 @@ namespace IvTracer.Tests
             Assert.Contains("P", columns);
             Assert.DoesNotContain("Q", columns);
             Assert.DoesNotContain(new Descriptor("Q"), Names(tracer.ScopeSetting.Data.Y));
+        }
+
+        [Fact]
+        public void APresetWithoutArithmeticsDropsTheirColumns()
+        {
+            Host.Online();
+            var tracer = Host.Rows(Host.NewSetup(), "SMU1");
+            var common = new SmuCommonSetting(Setup.GlobalContext);
+            ((ISmuCommonSetting)common).AcquireAllData = true;
+            var arithmetics = new ArithmeticOperationSetting(Setup.GlobalContext);
+            ((IArithmeticOperationSetting)arithmetics)[0] = Operation("R", Division, "V1", "I1", true);
+            var channels = new List<ISmuChannelUnitSetting> { (ISmuChannelUnitSetting)tracer.PrimarySweep.Channel };
+            var datum = new Sample<IDescriptor, IDescriptor>(new Descriptor("V1"), new Descriptor("I1"));
+
+            common.PresetDataReaders(datum, channels, arithmetics);
+            Assert.Contains("R", Columns(common));
+            common.PresetDataReaders(datum, channels);
+            Assert.Equal(new[] { "V1", "I1" }, Columns(common));
+        }
+
+        [Fact]
+        public void ArmingEventCountsAreClippedToTheStepsOfTheInterlacedPass()
+        {
+            Host.Online();
+            var tracer = Host.Sweep(Host.NewSetup(), 1);
+            tracer.PrimarySweep.Common.StepCount = new IntegralQualifiedDouble(5);
+            tracer.PrimarySweep.Common.InterlacingCount = new IntegralQualifiedDouble(2);
+            ((ISweepSetting)tracer.PrimarySweep).Interlacing.IndexNext();
+            var arming = new SmuDirectSamplingTriggerOperator((SmuPrimarySweepSetting)tracer.PrimarySweep, (SmuSecondarySweepSetting)tracer.SecondarySweep);
+
+            // Pass 1 runs 4 steps: a count of 5 is clipped to the 4 that the count test accepts.
+            Assert.Equal(4, arming.ClipArmingEventCount(5));
+            Assert.True(arming.TestArmingEventCount(arming.ClipArmingEventCount(5)));
         }
 
         [Fact]
@@ -151,6 +185,14 @@ namespace IvTracer.Tests
         private static ArithmeticBinomialOperation Operation(string id, ArithmeticBinomialOperation.Arithmetics arithmetic, string lhs, string rhs, bool enabled)
         {
             return new ArithmeticBinomialOperation(id) { Arithmetic = arithmetic, Lhs = lhs, Rhs = rhs, Enabled = enabled };
+        }
+
+        /// <summary>The column names of a zero-sample read.</summary>
+        private static List<string> Columns(SmuCommonSetting common)
+        {
+            var key = new TraceTrackKey();
+            Assert.True(common.Read(0, out List<ExtendedSample<IQualifiedDouble>> samples, new NullExtendedSampleFinder<IQualifiedDouble>(), key));
+            return key.Keys;
         }
 
         private static IEnumerable<IDescriptor> Names(IDescriptorSet data)
