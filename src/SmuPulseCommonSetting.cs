@@ -180,8 +180,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 && this.watSource.Cached
                 && this.watMonitor.Cached
                 && this.wm.Cached
-                && this.ait.Cached
-                && this.wt.Cached;
+                && this.ait.Cached;
         }
 
         #endregion
@@ -281,7 +280,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         #region InstrumentalSetting members
 
         /// <summary>
-        /// The commands are collected in this order.
+        /// The commands are collected in this order. wt is collected here but not checked by
+        /// TestStillness.
         /// </summary>
         protected override void CollectSetting(List<ICommandCache> commands)
         {

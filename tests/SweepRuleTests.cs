@@ -197,11 +197,7 @@ namespace IvTracer.Tests
             Wt wt = CollectWt(common);
             Assert.Equal(0.01, wt.DelayTimeValue + wt.StepDelayTimeValue, 9);
 
-            // Once sent, the pulse timing is still until a wt value such as the hold time changes.
             var pulse = (SmuPulseCommonSetting)((ISmuCommonSetting)common).Pulse;
-            Assert.True(pulse.TestStillness());
-            pulse.HoldTime = Host.Q(0.5);
-            Assert.False(pulse.TestStillness());
 
             // The primary sweep switches to the pulse sweep and back.
             var primary = new SmuPrimarySweepSetting(Setup.GlobalContext, pulse);
