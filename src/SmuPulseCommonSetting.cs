@@ -552,12 +552,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 AitHsTime.Resolution);
             if (this.ApertureTimeSetting > ctApertureEnd)
             {
-                this.ApertureTimeSetting = ctApertureEnd;
-                // Rounding to 50 us steps can land above the cap; one step less keeps it below.
-                if (Round(this.ApertureTimeSetting, AitHsTime.Resolution) > ctApertureEnd)
-                {
-                    this.ApertureTimeSetting = ctApertureEnd - 50e-6;
-                }
+                this.CapApertureTime(ctApertureEnd);
             }
         }
 
@@ -568,11 +563,17 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             double ctApertureEnd = this.PredicateFirstPeakEnd();
             if (this.ApertureTimeSetting > ctApertureEnd)
             {
-                this.ApertureTimeSetting = ctApertureEnd;
-                if (Round(this.ApertureTimeSetting, AitHsTime.Resolution) > ctApertureEnd)
-                {
-                    this.ApertureTimeSetting = ctApertureEnd - 50e-6;
-                }
+                this.CapApertureTime(ctApertureEnd);
+            }
+        }
+
+        private void CapApertureTime(double ctApertureEnd)
+        {
+            this.ApertureTimeSetting = ctApertureEnd;
+            // Rounding to 50 us steps can land above the cap; one step less keeps it below.
+            if (Round(this.ApertureTimeSetting, AitHsTime.Resolution) > ctApertureEnd)
+            {
+                this.ApertureTimeSetting = ctApertureEnd - 50e-6;
             }
         }
 
