@@ -69,7 +69,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private Sample<int, int> indexing;
 
         /// <summary>
-        /// Timeout before hard hanger.
+        /// Timeout of the monitor and source reads.
         /// </summary>
         private TimeSpan timeout;
 
@@ -310,10 +310,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             this.arithmetics = new NullArithmeticSetting();
             bool updated = false;
 
-            // Step 3: Pruning
+            // Preset of the ADC setting
             this.measurement.PresetAdcSetting();
 
-            // Step 4: Alignment
+            // Alignment
             this.measurement.PresetMonitorChannels(this.Align(datum, channels, ref updated));
 
             return updated;
@@ -339,10 +339,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             this.arithmetics = Typesafe.ThrowForNull(arithmetics);
             bool updated = false;
 
-            // Step 3: Pruning
+            // Preset of the ADC setting
             this.measurement.PresetAdcSetting();
 
-            // Step 4: Alignment
+            // Alignment
             this.measurement.PresetMonitorChannels(this.Align(datum, channels, this.arithmetics, ref updated));
 
             return updated;
@@ -556,7 +556,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             commands.Add(this.fmt);
             commands.Add(this.tsc);
-            ((IInstrumentalSetting)this.measurement).Collect(commands);
+            this.measurement.Collect(commands);
         }
 
         /// <summary>
@@ -570,29 +570,29 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             StringCollection names = new StringCollection();
             names.AddRange(new string[] { datum.X.Name, datum.Y.Name });
-            List<KeyValuePair<Channel, ChannelDataDecoder[]>> kvecs = new List<KeyValuePair<Channel, ChannelDataDecoder[]>>();
+            List<KeyValuePair<Channel, ChannelDataDecoder[]>> channelDecoders = new List<KeyValuePair<Channel, ChannelDataDecoder[]>>();
             List<ChannelDataGenerator> generators = new List<ChannelDataGenerator>();
 
             for (int index = 0; index < channels.Count && names.Count > 0; index++)
             {
-                channels[index].Collect(names, kvecs, generators);
+                channels[index].Collect(names, channelDecoders, generators);
             }
 
             List<Channel> units = new List<Channel>();
             List<ChannelDataDecoder> decoders = new List<ChannelDataDecoder>();
 
-            for (int index = 0; index < kvecs.Count; index++)
+            for (int index = 0; index < channelDecoders.Count; index++)
             {
-                units.Add(kvecs[index].Key);
-                decoders.AddRange(kvecs[index].Value);
+                units.Add(channelDecoders[index].Key);
+                decoders.AddRange(channelDecoders[index].Value);
             }
 
             // The old descriptor sets and indexing are captured before the readers are replaced,
             // so the change check compares against the previous layout.
-            var m = this.monitor.DatumDscrs;
-            var s = this.source.DatumDscrs;
-            var a = this.arithmetic.DatumDscrs;
-            var i = this.indexing;
+            var previousMonitor = this.monitor.DatumDscrs;
+            var previousSource = this.source.DatumDscrs;
+            var previousArithmetic = this.arithmetic.DatumDscrs;
+            var previousIndexing = this.indexing;
             this.monitor = new DataFmtAscH13DReader(this.cuio, decoders.ToArray());
             this.source = new ChannelDataGeneratorSet(generators.ToArray());
             this.arithmetic = new NanDataGeneratorSet();
@@ -603,7 +603,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // whether the column layout or the X/Y positions differ from before. Descriptors are
             // compared by name and unit, not by reference, because new reader objects are always
             // built.
-            updated |= !IsIdentical(this.monitor.DatumDscrs, m) || !IsIdentical(this.source.DatumDscrs, s) || !IsIdentical(this.arithmetic.DatumDscrs, a) || !this.indexing.Equals(i);
+            updated |= !IsIdentical(this.monitor.DatumDscrs, previousMonitor) || !IsIdentical(this.source.DatumDscrs, previousSource) || !IsIdentical(this.arithmetic.DatumDscrs, previousArithmetic) || !this.indexing.Equals(previousIndexing);
 
             return units.ToArray();
         }
@@ -623,7 +623,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // a channel voltage is requested once.
             StringCollection names = this.GetMonitorData(datum, channels, arithmetics);
             List<NanDataGenerator> nans = new List<NanDataGenerator>();
-            List<KeyValuePair<Channel, ChannelDataDecoder[]>> kvecs = new List<KeyValuePair<Channel, ChannelDataDecoder[]>>();
+            List<KeyValuePair<Channel, ChannelDataDecoder[]>> channelDecoders = new List<KeyValuePair<Channel, ChannelDataDecoder[]>>();
             List<ChannelDataGenerator> generators = new List<ChannelDataGenerator>();
 
             // The arithmetic setting collects its names first and adds NaN generators for them.
@@ -632,29 +632,29 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             arithmetics.Collect(names, nans);
             for (int index = 0; index < channels.Count && names.Count > 0; index++)
             {
-                channels[index].Collect(names, kvecs, generators);
+                channels[index].Collect(names, channelDecoders, generators);
             }
 
             List<Channel> units = new List<Channel>();
             List<ChannelDataDecoder> decoders = new List<ChannelDataDecoder>();
 
-            for (int index = 0; index < kvecs.Count; index++)
+            for (int index = 0; index < channelDecoders.Count; index++)
             {
-                units.Add(kvecs[index].Key);
-                decoders.AddRange(kvecs[index].Value);
+                units.Add(channelDecoders[index].Key);
+                decoders.AddRange(channelDecoders[index].Value);
             }
 
-            var m = this.monitor.DatumDscrs;
-            var s = this.source.DatumDscrs;
-            var a = this.arithmetic.DatumDscrs;
-            var i = this.indexing;
+            var previousMonitor = this.monitor.DatumDscrs;
+            var previousSource = this.source.DatumDscrs;
+            var previousArithmetic = this.arithmetic.DatumDscrs;
+            var previousIndexing = this.indexing;
             // The NaN generators were filled by arithmetics.Collect before the channels ran. Their
             // columns still come last, after monitored and forced data, matching EnumerateData.
             this.monitor = new DataFmtAscH13DReader(this.cuio, decoders.ToArray());
             this.source = new ChannelDataGeneratorSet(generators.ToArray());
             this.arithmetic = new NanDataGeneratorSet(nans.ToArray());
             Index(datum, decoders, generators, nans, ref this.indexing);
-            updated |= !IsIdentical(this.monitor.DatumDscrs, m) || !IsIdentical(this.source.DatumDscrs, s) || !IsIdentical(this.arithmetic.DatumDscrs, a) || !this.indexing.Equals(i);
+            updated |= !IsIdentical(this.monitor.DatumDscrs, previousMonitor) || !IsIdentical(this.source.DatumDscrs, previousSource) || !IsIdentical(this.arithmetic.DatumDscrs, previousArithmetic) || !this.indexing.Equals(previousIndexing);
 
             return units.ToArray();
         }
@@ -718,7 +718,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="datum">The datum labeling a row returned by <see cref="Read(int, out List{ExtendedSample{IQualifiedDouble}})"/>.</param>
         /// <param name="decoders">The data decoders that extract monitored channels of <see cref="monitor"/>.</param>
         /// <param name="generators">The data generators that extract forced channels of <see cref="source"/>.</param>
-        /// <param name="indexing">The index tale.</param>
+        /// <param name="indexing">The index table.</param>
         private static void Index(Sample<IDescriptor, IDescriptor> datum, List<ChannelDataDecoder> decoders, List<ChannelDataGenerator> generators, ref Sample<int, int> indexing)
         {
             // Both positions start at -1, meaning not found. Read treats that as a failed
@@ -765,7 +765,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="decoders">The data decoders that extract monitored channels of <see cref="monitor"/>.</param>
         /// <param name="generators">The data generators that extract forced channels of <see cref="source"/>.</param>
         /// <param name="nans">NaN generators.</param>
-        /// <param name="indexing">The index tale.</param>
+        /// <param name="indexing">The index table.</param>
         private static void Index(Sample<IDescriptor, IDescriptor> datum, List<ChannelDataDecoder> decoders, List<ChannelDataGenerator> generators, List<NanDataGenerator> nans, ref Sample<int, int> indexing)
         {
             indexing.X = -1;
@@ -819,15 +819,15 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <summary>
         /// Creates buffer that enables the receiver to receive data in serial mode.
         /// </summary>
-        /// <param name="m">The m.</param>
-        /// <param name="n">The n.</param>
+        /// <param name="rows">Number of rows, one per sample.</param>
+        /// <param name="columns">Number of columns, one per datum of a sample.</param>
         /// <returns>Allocated buffer.</returns>
-        private static IQualifiedDouble[][] CreateBuffer(int m, int n)
+        private static IQualifiedDouble[][] CreateBuffer(int rows, int columns)
         {
-            IQualifiedDouble[][] buffer = new IQualifiedDouble[m][];
+            IQualifiedDouble[][] buffer = new IQualifiedDouble[rows][];
             for (int index = 0; index < buffer.Length; index++)
             {
-                buffer[index] = new IQualifiedDouble[n];
+                buffer[index] = new IQualifiedDouble[columns];
             }
 
             return buffer;
