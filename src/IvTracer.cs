@@ -353,7 +353,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                     }
                     catch (TraceTriggerException)
                     {
-                        // There are nothing Trace cannot be found.
+                        // Nothing to trace, since no channel is configured.
                         result = this.FinishTracing();
                     }
                 }
@@ -710,7 +710,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
                 if (this.Aborting)
                 {
-                    // @without additional COM operation after 'AB'.
+                    // Without additional COM operation after 'AB'.
                     // Since waiting time needed 'AB' terminate
                     // could be insufficient by certain reason,
                     // we have to wait until the status register
@@ -912,9 +912,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
             // The key says whether the update kept the settings still. It becomes Traceable, so a
             // full update makes Preset empty the accumulated traces.
-            KeyValuePair<bool, IList<ICommandCache>> test = this.ConfineUpdates();
+            KeyValuePair<bool, IList<ICommandCache>> updates = this.ConfineUpdates();
 
-            IList<ICommandCache> carriers = test.Value;
+            IList<ICommandCache> carriers = updates.Value;
 
             for (int i = 0; i < carriers.Count; i++)
             {
@@ -927,7 +927,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
             this.secondarySweep.Confine();
 
-            return new RetrievalSetting(this.primarySweep, this.secondarySweep, this.PredicateScoping(), test.Key);
+            return new RetrievalSetting(this.primarySweep, this.secondarySweep, this.PredicateScoping(), updates.Key);
         }
 
         private KeyValuePair<bool, IList<ICommandCache>> ConfineUpdates()
@@ -941,7 +941,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // Data reader allocation must be called before confining settings.
             if (this.common.PresetDataReaders(this.scope.Datum, this.EnumerateAssignedChannels(), this.arithmetics))
             {
-                // Since the data reader allocation requires channel/unit reconfiguration, 'Fat' update is applicable.
+                // Since the data reader allocation requires channel/unit reconfiguration, a full update is needed.
                 this.secondarySweep.ResetStep();
                 this.primarySweep.ResetInterlacing();
 
@@ -1011,7 +1011,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             List<ISmuPulseChannelTiming> timings = new List<ISmuPulseChannelTiming>();
 
-            // With pulse disabled, every channel's timing is returned. With it enabled, only
+            // When enabled is false, every channel's timing is returned. When it is true, only
             // channels with direct sampling enabled are returned.
             if (enabled == false || this.primarySweep.Channel.DirectSampling.Enabled)
             {
