@@ -6,10 +6,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
       public static int PredicateCompleteAlignment( RetrievalSetting retrieval )
       {
-         var span = retrieval.SampleIndexGain;
-         var step = retrieval.SampleAlignment;
+         var gain = retrieval.SampleIndexGain;
+         var alignment = retrieval.SampleAlignment;
          // For example a gain of 3 and an alignment of 4 give 4 + 2 * 3 = 10.
-         return step + ( span - 1 ) * ( step - 1 );
+         return alignment + ( gain - 1 ) * ( alignment - 1 );
       }
       public static int PredicateDirectionalOffset( bool forward, RetrievalSetting retrieval )
       {
