@@ -30,7 +30,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 
         public ScopeSetting(ISetupContext context, IRangePredicate<Sample<IDescriptor, IDescriptor>, TX, TY> ranging) : base(context) {
             this.ranging = Typesafe.ThrowForNull(ranging);
-            MockUp(out this.cache);
+            InitializeCache(out this.cache);
         }
 
         Sample<IDescriptor, IDescriptor> ServiceInterface.IScopeSetting<TX, TY>.Datum {
@@ -130,7 +130,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
         /// This setting sends no instrument commands, so it adds nothing to the list.
         /// </summary>
         protected override void CollectSetting(List<ICommandCache> commands) {
-            // ncmd; do nothing
+            // No commands; nothing to do.
         }
 
         private void PredicateRange() {
@@ -153,7 +153,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
         /// Starting values: empty descriptors, no unit, linear scale on both axes, a default range
         /// and auto-ranging on.
         /// </summary>
-        private static void MockUp(out ServiceInterface.ScopeSetting<TX, TY> cache) {
+        private static void InitializeCache(out ServiceInterface.ScopeSetting<TX, TY> cache) {
             cache = new ServiceInterface.ScopeSetting<TX, TY>();
 
             cache.Datum = new Sample<IDescriptor, IDescriptor>(EmptyDatum, EmptyDatum);
