@@ -27,7 +27,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
     private volatile bool aborting;
     private volatile bool errorAsserted;
     private InterlockOpenException interlockOpen;
-    private ExceptionEventHandler completed; // guarded by tracing
+    private ExceptionEventHandler completed;
     private ICounter circulation; // guarded by tracing
 
     protected abstract IArithmeticOperationSetting Arithmetics { get; }
@@ -194,7 +194,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
     protected void EnterTracing() {
       // Work on a copy of the preset counter, so a run that counts down never alters the preset
       // and every run starts from the same count.
-      this.circulation = Typesafe.Clone(this.circulation); // without <= guarded by tracing
+      this.circulation = Typesafe.Clone(this.circulation); // guarded by tracing, which the caller holds
       // Per-run state is reset before the error and interlock handlers are attached, so no flag is
       // left over from the previous run.
       this.interlockOpen = null;
