@@ -103,9 +103,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // The scope setting is reached through the ITracer interface, as the class does not
             // expose it directly.
-            ITracer<double, double> t = tracer;
-
-            return t.ScopeSetting;
+            return ((ITracer<double, double>)tracer).ScopeSetting;
         }
 
         protected override KeyValuePair<TraceTrackKey, ExtendedSample<IQualifiedDouble>[][]> GetTracked()
