@@ -83,16 +83,16 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                     // The old unit is held so the surrogate can swap or sync it with any other
                     // channel that held the new unit. The unit is replaced before the call because
                     // the surrogate compares against this.unit.
-                    SmuDescriptor candidate = this.unit;
+                    SmuDescriptor oldUnit = this.unit;
                     this.unit = ResolveSmu(Typesafe.ThrowForNull(value));
-                    this.surrogate.ActForUnitSwap(this, candidate);
+                    this.surrogate.ActForUnitSwap(this, oldUnit);
 
                     // A unit change can make the current mode invalid, so the mode is brought into
                     // line afterward and the surrogate is told if it changed. The unit must be
                     // settled first because ComplyMode reads the unit's list.
-                    SmuOutputMode candidate1 = this.mode;
+                    SmuOutputMode oldMode = this.mode;
                     this.mode = ComplyMode(this.unit, this.mode);
-                    this.surrogate.ActForModeSwap(this, candidate1);
+                    this.surrogate.ActForModeSwap(this, oldMode);
                 }
             }
         }
@@ -242,7 +242,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             {
                 lock (sync)
                 {
-                    SmuOutputMode candidate = this.mode;
+                    SmuOutputMode oldMode = this.mode;
                     // The name parses into this.mode in place. If the parse throws, the old mode
                     // may be left as it was and the surrogate is not told.
                     Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputMode>(Typesafe.ThrowForNull(value).Name, ref this.mode);
@@ -250,7 +250,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                     // The mode is checked after parsing because a parsed name can still be one the
                     // unit does not support.
                     this.mode = ComplyMode(this.unit, this.mode);
-                    this.surrogate.ActForModeSwap(this, candidate);
+                    this.surrogate.ActForModeSwap(this, oldMode);
                 }
             }
         }
@@ -303,10 +303,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             {
                 lock (sync)
                 {
-                    SmuOutputFunction candidate = this.function;
+                    SmuOutputFunction oldFunction = this.function;
                     Typesafe.ParseAsCaseInsensitiveEnum<SmuOutputFunction>(Typesafe.ThrowForNull(value).Name, ref this.function);
 
-                    this.surrogate.ActForFunctionSwap(this, candidate);
+                    this.surrogate.ActForFunctionSwap(this, oldFunction);
                 }
             }
         }
@@ -379,7 +379,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         }
 
         //[define] [public:interface:IXferable([I/O]Read)@ChannelAssignment]
-        #region IXferable.Read@ElectricalSetting.ChannelAssignment
+        #region IXferable.Read@SmuChannelAssignment
         public void Read(XferArgs<ISetReader, IvTracerSettingXferEntry.ChannelAssignmentEntry> xfer)
         {
             IElementReader<SmuDescriptor> unit = null;
@@ -419,7 +419,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         #endregion
 
         //[define] [public:interface:IXferable([I/O]Write)@ChannelAssignment]
-        #region IXferable.Write@ElectricalSetting.ChannelAssignment
+        #region IXferable.Write@SmuChannelAssignment
         public void Write(XferArgs<ISetWriter, IvTracerSettingXferEntry.ChannelAssignmentEntry> xfer)
         {
             IElementWriter<SmuDescriptor> unit = null;
@@ -459,7 +459,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         #region ShiftName@SmuChannelAssignment
         private string ShiftVName(string value)
         {
-            string candidate = this.unit.VName;
+            string oldVName = this.unit.VName;
             this.unit.VName = value;
 
             // When the new voltage name equals the current name, the two names trade places: the
@@ -468,27 +468,27 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // set V to "ID" gives V="ID", I="VDS" and a result of "".
             if (this.unit.IName == this.unit.VName)
             {
-                this.unit.IName = candidate;
+                this.unit.IName = oldVName;
                 return string.Empty;
             }
 
-            return candidate;
+            return oldVName;
         }
 
         private string ShiftIName(string value)
         {
-            string candidate = this.unit.IName;
+            string oldIName = this.unit.IName;
             this.unit.IName = value;
 
             // When the new current name equals the voltage name, the two names trade places, as
             // in ShiftVName, and the result is empty.
             if (this.unit.VName == this.unit.IName)
             {
-                this.unit.VName = candidate;
+                this.unit.VName = oldIName;
                 return string.Empty;
             }
 
-            return candidate;
+            return oldIName;
         }
         #endregion
 
@@ -579,10 +579,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         public SmuChannelAssignmentSurrogate(ISmuChannelConfigurationSurrogate surrogate
             , List<SmuChannelAssignment> channels)
         {
-            //[cheat-sheet:null-check-n-assign]
             this.surrogate = Typesafe.ThrowForNull(surrogate);
 
-            //[cheat-sheet:null-check-n-assign]
             this.channels = Typesafe.ThrowForNull(channels);
         }
 
@@ -593,7 +591,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="released"></param>
         public void ActForUnitSwap(SmuChannelAssignment assigned, SmuDescriptor released)
         {
-            //[cheat-sheet:null-check-assignment] @x052
             if (Typesafe.ThrowForNull(assigned).Unit.Equals(Typesafe.ThrowForNull(released)))
             {
                 //[desc]あまり興味はないが一応、同じユニットが選択されていたらDataNameだけコピー。。
@@ -614,7 +611,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="released"></param>
         public void ActForVNameSwap(SmuChannelAssignment assigned, string released)
         {
-            //[cheat-sheet:null-check-assignment] @x052
             if (Typesafe.ThrowForNull(assigned).VName == Typesafe.ThrowForNull(released)) { return; }
 
             // Only the first other channel holding the new name gets the released name. Names are
@@ -637,7 +633,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="released"></param>
         public void ActForINameSwap(SmuChannelAssignment assigned, string released)
         {
-            //[cheat-sheet:null-check-assignment] @x052
             if (Typesafe.ThrowForNull(assigned).IName == Typesafe.ThrowForNull(released)) { return; }
 
             for (int i = 0; i < this.channels.Count; i++)
@@ -656,7 +651,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="released"></param>
         public void ActForModeSwap(SmuChannelAssignment assigned, SmuOutputMode released)
         {
-            //[cheat-sheet:null-check-assignment] @x052
             if (Typesafe.ThrowForNull(assigned).Mode == released) { return; }
 
             this.surrogate.ActForModeSwap(assigned, released);
@@ -669,7 +663,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <param name="released"></param>
         public void ActForFunctionSwap(SmuChannelAssignment assigned, SmuOutputFunction released)
         {
-            //[cheat-sheet:null-check-assignment] @x052
             if (Typesafe.ThrowForNull(assigned).Function == released) { return; }
 
             // Var1 and Var2 may each be held by only one channel. The channel that held the
@@ -713,11 +706,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 SmuChannelAssignment channel = this.channels[i];
                 if ((channel != assigned) && channel.Unit.Equals(assigned.Unit))
                 {
-                    SmuDescriptor candidate = channel.Unit;
+                    SmuDescriptor otherUnit = channel.Unit;
 
                     //[desc]SMU [channel] と当該SMU、SMU [channel] と[released]の[DataName]入替を行う
-                    SwapDataNames(released, candidate);
-                    SyncDataNames(assigned.Unit, candidate);
+                    SwapDataNames(released, otherUnit);
+                    SyncDataNames(assigned.Unit, otherUnit);
 
                     channel.Unit = released;
                     return;
