@@ -43,8 +43,8 @@ public class SmuChannelConfiguration : InstrumentalSetting,
     {
       get
       {
-        // All list access is made under the shared lock. Read, Write and the port methods do not
-        // take this lock.
+        // The indexers, Count, Insert, RemoveAt and Move take the shared lock. Read, Write, Applied,
+        // AlignOutputOrder and the port methods do not take this lock.
         lock (sync)
         {
           return (channels.Count);
@@ -213,21 +213,21 @@ public class SmuChannelConfiguration : InstrumentalSetting,
     {
       // The copy is taken so that assigned units can be blanked out without touching the context
       // list. A unit that is not in the context gives -1 and is ignored.
-      IDescriptor [] rdescrs = base.SmuDscrsInCtxt.ToArray ();
+      IDescriptor [] units = base.SmuDscrsInCtxt.ToArray ();
       // Exclude SMUs that already have assignments
       for (int index = 0; index < channels.Count; index++)
       {
-        int           clash = Array.IndexOf (rdescrs, channels [index].Unit);
+        int           clash = Array.IndexOf (units, channels [index].Unit);
         if (clash >= 0)
-          rdescrs [clash] = null;
+          units [clash] = null;
       }
-      // Construct the array of SMU resource descriptors that are available
-      // for assignment which is now exactly the array of input SMU descriptors
-      // in the context MINUS all NULL elements in RDESCRS.
+      // Construct the set of SMU resource descriptors that are available
+      // for assignment, which is now exactly the SMU descriptors of the
+      // context that were not set to null in units above.
       DescriptorSet avail = new DescriptorSet ();
-      for (int index = 0; index < rdescrs.Length; index++)
-        if (rdescrs [index] != null)    {
-            avail.Add (rdescrs [index]);
+      for (int index = 0; index < units.Length; index++)
+        if (units [index] != null)    {
+            avail.Add (units [index]);
         }
         
       return (avail);
@@ -242,7 +242,7 @@ public class SmuChannelConfiguration : InstrumentalSetting,
             return;
         }
         // None of the default assignment can work                         
-        // Sequencially search for a pair of default names that do not interfere
+        // Sequentially search for a pair of default names that do not interfere
         // with any of existing channel assignments
         for (int index = 1, count = channels.Count + 1;
                 index <= count; index++) {
