@@ -137,7 +137,7 @@ public class SmuChannelConfigurationSurrogate : ISmuChannelConfigurationSurrogat
                 // the bias list and to the channel list, so both stay in step.
                 int index = bias.IndexOf(assigned.Unit);
                 if (index < 0) {
-                    channels.Add((ISmuChannelUnitSetting) bias.Add(assigned.Unit, assigned.Mode));
+                    channels.Add(bias.Add(assigned.Unit, assigned.Mode));
                 } else {
                     bias[index].Assign(assigned.Mode);
                 }
@@ -194,7 +194,7 @@ public class SmuChannelConfigurationSurrogate : ISmuChannelConfigurationSurrogat
             case SmuOutputFunction.BIAS:
                 int position = bias.IndexOf(added.Unit);
                 if (position < 0) {
-                    channels.Add((ISmuChannelUnitSetting) bias.Add(added.Unit, added.Mode));
+                    channels.Add(bias.Add(added.Unit, added.Mode));
                 } else {
                     // If the unit is already a bias channel, that channel is reused instead of
                     // being added a second time.
@@ -274,14 +274,14 @@ public class SmuChannelConfigurationSurrogate : ISmuChannelConfigurationSurrogat
         for (int i = 0; i < channels.Count; i++) {
             ISmuChannelUnitSetting channel = channels[i];
             if (!channel.IsNull) {
-                SmuDescriptor unit = (SmuDescriptor) channel.Unit;
-                Descriptor v = new Descriptor(unit.VName);
-                Descriptor i_ = new Descriptor(unit.IName);
-                if (!set.Contains(v)) {
-                    set.Add(v);
+                SmuDescriptor unit = channel.Unit;
+                Descriptor vDatum = new Descriptor(unit.VName);
+                Descriptor iDatum = new Descriptor(unit.IName);
+                if (!set.Contains(vDatum)) {
+                    set.Add(vDatum);
                 }
-                if (!set.Contains(i_)) {
-                    set.Add(i_);
+                if (!set.Contains(iDatum)) {
+                    set.Add(iDatum);
                 }
             }
         }
