@@ -75,8 +75,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
          {
             lock ( sync )
             {
-               var item = samplers[index];
-               var predecessor = item.Key;
+               var predecessor = samplers[index].Key;
                // Replacing an operation stores a clone and resets its buffer, so samples gathered
                // for the old definition are dropped.
                samplers[index] = new KeyValuePair<ArithmeticBinomialOperation, ArithmeticSamplerBuffer>(
@@ -100,7 +99,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       {
          // Each enabled channel adds its Lhs and then its Rhs, so duplicates are kept when
          // channels share operands.
-         var result = (IList<string>)new List<string>();
+         var result = new List<string>();
          for ( int count = samplers.Count, index = 0; index < count; ++index )
          {
             var sampler = samplers[index];
@@ -159,13 +158,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // order, OP1 first.
             for ( int index = samplers.Count; 0 < index; )
             {
-               var sampler = samplers[--index].Key;
-               if ( !sampler.Enabled || !data.Contains( sampler.ID ) ) continue;
-               generators.Insert( 0, new NanDataGenerator( new DatumDescriptor( sampler.ID ) ) );
-               data.Remove( sampler.ID );
+               var operation = samplers[--index].Key;
+               if ( !operation.Enabled || !data.Contains( operation.ID ) ) continue;
+               generators.Insert( 0, new NanDataGenerator( new DatumDescriptor( operation.ID ) ) );
+               data.Remove( operation.ID );
                // Adds an operand only when it is absent, so shared operands are requested once.
-               if ( !data.Contains( sampler.Lhs ) ) data.Add( sampler.Lhs );
-               if ( !data.Contains( sampler.Rhs ) ) data.Add( sampler.Rhs );
+               if ( !data.Contains( operation.Lhs ) ) data.Add( operation.Lhs );
+               if ( !data.Contains( operation.Rhs ) ) data.Add( operation.Rhs );
             }
          }
       }
@@ -184,31 +183,31 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       public bool Predicate( Sample<string, string> data, ref Range<double, double> range, ref Sample<PhysicalUnit, PhysicalUnit> unit )
       {
          // Copies taken before the loop so the result reflects any change made by either axis.
-         var ranged = new Range<double, double>( range );
-         var united = new Sample<PhysicalUnit, PhysicalUnit>( unit );
+         var oldRange = new Range<double, double>( range );
+         var oldUnit = new Sample<PhysicalUnit, PhysicalUnit>( unit );
          for ( int count = samplers.Count, index = 0; index < count; ++index )
          {
-            var sampler = samplers[index].Key;
-            if ( !sampler.Enabled ) continue;
-            if ( data.X == sampler.ID )
+            var operation = samplers[index].Key;
+            if ( !operation.Enabled ) continue;
+            if ( data.X == operation.ID )
             {
                range = new Range<double, double>(
                   new Sample<double, double>( -1, range.Minimum.Y ), new Sample<double, double>( +1, range.Maximum.Y ) );
-               unit.X = sampler.Unit;
+               unit.X = operation.Unit;
             }
-            if ( data.Y == sampler.ID )
+            if ( data.Y == operation.ID )
             {
                range = new Range<double, double>(
                   new Sample<double, double>( range.Minimum.X, -1 ), new Sample<double, double>( range.Maximum.X, +1 ) );
-               unit.Y = sampler.Unit;
+               unit.Y = operation.Unit;
             }
          }
-         return !range.Equals( ranged ) || !unit.Equals( united );
+         return !range.Equals( oldRange ) || !unit.Equals( oldUnit );
       }
 
       #endregion
 
-      #region XferOperator implementation (ext:ArithmeticChannelSetting)
+      #region reading and writing
 
       public void Read( XferArgs<ISetReader, IAST> xfer )
       {
@@ -217,20 +216,20 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
          if ( setCollection == null ) return;
          // Loads at most as many entries as both the store and the six channels hold; extra stored
          // entries are ignored and missing ones leave channels unchanged.
-         for ( int setCount = samplers.Count, setItem = Math.Min( setCount, setCollection.ItemCount ), setIndex = 0; setIndex < setItem; ++setIndex )
+         for ( int count = samplers.Count, limit = Math.Min( count, setCollection.ItemCount ), index = 0; index < limit; ++index )
          {
             ISetReader setDocument = null;
-            setCollection.Get( setIndex, ref setDocument );
+            setCollection.Get( index, ref setDocument );
             // A missing entry stops loading, leaving the remaining channels as they were.
             if ( setDocument == null ) return;
-            Read( samplers[setIndex].Key, Xfer.Argue<ISetReader, IABT>( setDocument, xfer.Entry.Binomial ) );
+            Read( samplers[index].Key, Xfer.Argue<ISetReader, IABT>( setDocument, xfer.Entry.Binomial ) );
          }
       }
       public void Write( XferArgs<ISetWriter, IAST> xfer )
       {
          ICollectionWriter setCollection = null;
          xfer.IO.Get( xfer.Entry.ToString(), ref setCollection );
-         for ( int index = 0, loop = samplers.Count; index < loop; ++index )
+         for ( int index = 0, count = samplers.Count; index < count; ++index )
          {
             ISetWriter setDocument = null;
             // All channels are written under the same binomial entry name, in channel order.
@@ -247,7 +246,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
       #endregion
 
-      #region IBinder implementation
+      #region IArithmeticChannelSetting events
 
       public event EventHandler IdChanged;
 
@@ -281,13 +280,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
          var add = new List<IArithmeticOperator>();
          // The target is first set to the left operand, then the right operand is applied to it,
          // so the result is lhs op rhs.
-         add.Add( (IArithmeticOperator)new ArithmeticSubstitution( value, lhs ) );
+         add.Add( new ArithmeticSubstitution( value, lhs ) );
          switch ( arithmetic )
          {
-            case ArithmeticBinomialOperation.Arithmetics.Addition: add.Add( (IArithmeticOperator)new ArithmeticAddition( value, rhs ) ); break;
-            case ArithmeticBinomialOperation.Arithmetics.Subtraction: add.Add( (IArithmeticOperator)new ArithmeticSubtraction( value, rhs ) ); break;
-            case ArithmeticBinomialOperation.Arithmetics.Multiplication: add.Add( (IArithmeticOperator)new ArithmeticMultiplication( value, rhs ) ); break;
-            case ArithmeticBinomialOperation.Arithmetics.Division: add.Add( (IArithmeticOperator)new ArithmeticDivision( value, rhs ) ); break;
+            case ArithmeticBinomialOperation.Arithmetics.Addition: add.Add( new ArithmeticAddition( value, rhs ) ); break;
+            case ArithmeticBinomialOperation.Arithmetics.Subtraction: add.Add( new ArithmeticSubtraction( value, rhs ) ); break;
+            case ArithmeticBinomialOperation.Arithmetics.Multiplication: add.Add( new ArithmeticMultiplication( value, rhs ) ); break;
+            case ArithmeticBinomialOperation.Arithmetics.Division: add.Add( new ArithmeticDivision( value, rhs ) ); break;
             // An unknown arithmetic adds no operator group at all.
             default: return;
          }
@@ -311,45 +310,45 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
       private static void Read( ArithmeticBinomialOperation binomial, XferArgs<ISetReader, IABT> xfer )
       {
-         IElementReader<string> e1 = null;
-         xfer.IO.Get( xfer.Entry.ID.ToString(), ref e1 );
-         binomial.ID = e1.Read( new StringParser() );
-         IElementReader<string> e2 = null;
-         xfer.IO.Get( xfer.Entry.Unit.ToString(), ref e2 );
-         binomial.Unit = PhysicalUnit.Parse( e2.Read( new StringParser() ) );
-         IElementReader<ArithmeticBinomialOperation.Arithmetics> e3 = null;
-         xfer.IO.Get( xfer.Entry.Arithmetic.ToString(), ref e3 );
-         binomial.Arithmetic = e3.Read( new EnumParser<ArithmeticBinomialOperation.Arithmetics>() );
-         IElementReader<string> e4 = null;
-         xfer.IO.Get( xfer.Entry.Lhs.ToString(), ref e4 );
-         binomial.Lhs = e4.Read( new StringParser() );
-         IElementReader<string> e5 = null;
-         xfer.IO.Get( xfer.Entry.Rhs.ToString(), ref e5 );
-         binomial.Rhs = e5.Read( new StringParser() );
-         IElementReader<bool> e6 = null;
-         xfer.IO.Get( xfer.Entry.Enabled.ToString(), ref e6 );
-         binomial.Enabled = e6.Read( new BoolParser() );
+         IElementReader<string> id = null;
+         xfer.IO.Get( xfer.Entry.ID.ToString(), ref id );
+         binomial.ID = id.Read( new StringParser() );
+         IElementReader<string> unit = null;
+         xfer.IO.Get( xfer.Entry.Unit.ToString(), ref unit );
+         binomial.Unit = PhysicalUnit.Parse( unit.Read( new StringParser() ) );
+         IElementReader<ArithmeticBinomialOperation.Arithmetics> arithmetic = null;
+         xfer.IO.Get( xfer.Entry.Arithmetic.ToString(), ref arithmetic );
+         binomial.Arithmetic = arithmetic.Read( new EnumParser<ArithmeticBinomialOperation.Arithmetics>() );
+         IElementReader<string> lhs = null;
+         xfer.IO.Get( xfer.Entry.Lhs.ToString(), ref lhs );
+         binomial.Lhs = lhs.Read( new StringParser() );
+         IElementReader<string> rhs = null;
+         xfer.IO.Get( xfer.Entry.Rhs.ToString(), ref rhs );
+         binomial.Rhs = rhs.Read( new StringParser() );
+         IElementReader<bool> enabled = null;
+         xfer.IO.Get( xfer.Entry.Enabled.ToString(), ref enabled );
+         binomial.Enabled = enabled.Read( new BoolParser() );
       }
       private static void Write( ArithmeticBinomialOperation binomial, XferArgs<ISetWriter, IABT> xfer )
       {
-         IElementWriter<string> e1 = null;
-         xfer.IO.Get( xfer.Entry.ID.ToString(), ref e1 );
-         e1.Write( new StringTextizer(), binomial.ID );
-         IElementWriter<string> e2 = null;
-         xfer.IO.Get( xfer.Entry.Unit.ToString(), ref e2 );
-         e2.Write( new StringTextizer(), binomial.Unit.ToString() );
-         IElementWriter<ArithmeticBinomialOperation.Arithmetics> e3 = null;
-         xfer.IO.Get( xfer.Entry.Arithmetic.ToString(), ref e3 );
-         e3.Write( new EnumTextizer<ArithmeticBinomialOperation.Arithmetics>(), binomial.Arithmetic );
-         IElementWriter<string> e4 = null;
-         xfer.IO.Get( xfer.Entry.Lhs.ToString(), ref e4 );
-         e4.Write( new StringTextizer(), binomial.Lhs );
-         IElementWriter<string> e5 = null;
-         xfer.IO.Get( xfer.Entry.Rhs.ToString(), ref e5 );
-         e5.Write( new StringTextizer(), binomial.Rhs );
-         IElementWriter<bool> e6 = null;
-         xfer.IO.Get( xfer.Entry.Enabled.ToString(), ref e6 );
-         e6.Write( new BoolTextizer(), binomial.Enabled );
+         IElementWriter<string> id = null;
+         xfer.IO.Get( xfer.Entry.ID.ToString(), ref id );
+         id.Write( new StringTextizer(), binomial.ID );
+         IElementWriter<string> unit = null;
+         xfer.IO.Get( xfer.Entry.Unit.ToString(), ref unit );
+         unit.Write( new StringTextizer(), binomial.Unit.ToString() );
+         IElementWriter<ArithmeticBinomialOperation.Arithmetics> arithmetic = null;
+         xfer.IO.Get( xfer.Entry.Arithmetic.ToString(), ref arithmetic );
+         arithmetic.Write( new EnumTextizer<ArithmeticBinomialOperation.Arithmetics>(), binomial.Arithmetic );
+         IElementWriter<string> lhs = null;
+         xfer.IO.Get( xfer.Entry.Lhs.ToString(), ref lhs );
+         lhs.Write( new StringTextizer(), binomial.Lhs );
+         IElementWriter<string> rhs = null;
+         xfer.IO.Get( xfer.Entry.Rhs.ToString(), ref rhs );
+         rhs.Write( new StringTextizer(), binomial.Rhs );
+         IElementWriter<bool> enabled = null;
+         xfer.IO.Get( xfer.Entry.Enabled.ToString(), ref enabled );
+         enabled.Write( new BoolTextizer(), binomial.Enabled );
       }
       private static IList<KeyValuePair<ArithmeticBinomialOperation, ArithmeticSamplerBuffer>> CreateInitialSamplers()
       {
