@@ -23,8 +23,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
   }
 
   /// <summary>
-  /// Appends this setting's cacheable commands to the list passed in and returns an int, so several
-  /// settings can fill one list in sequence.
+  /// Appends this setting's cacheable commands to the list passed in and returns how many it
+  /// appended, so several settings can fill one list in sequence.
   /// </summary>
   public interface IInstrumentalSetting
   {

@@ -141,7 +141,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // Copies taken before any change so the return value can tell whether limiting or unit
             // tagging had any effect.
             var oldRange = new Range<double, double>(range);
-            var oldSample = new Sample<PhysicalUnit, PhysicalUnit>(unit);
+            var oldUnit = new Sample<PhysicalUnit, PhysicalUnit>(unit);
             double min, max;
             // The X axis is matched against the voltage name first; if both names were equal, only
             // the voltage limits and unit would apply.
@@ -188,7 +188,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // Reports true only when this call changed the range or the physical units, judged
             // against the copies taken on entry; a second call on already-limited input therefore
             // returns false unless the limits move.
-            return !range.Equals(oldRange) || !unit.Equals(oldSample);
+            return !range.Equals(oldRange) || !unit.Equals(oldUnit);
         }
  
         public void Collect(StringCollection data, List<KeyValuePair<Channel, ChannelDataDecoder[]>> decoderEntries, List<ChannelDataGenerator> generators)

@@ -79,7 +79,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     /// <summary>
     /// True only for 0 &lt;= index &lt; Count; a null list gives false instead of throwing.
     /// </summary>
-    public static bool Indexiable<T>(int index, IList<T> list)
+    public static bool Indexable<T>(int index, IList<T> list)
     {
       return list != null && index < list.Count && !(index < 0);
     }

@@ -125,10 +125,10 @@ namespace Agilent.B1500.Test.Methods
 					CollectSetting(commands);
 					// This goes through Context.Cuio rather than the cuio field. The cast throws
 					// InvalidCastException if that object does not implement ICommandWriter.
-					IControlUnitIO cmdr=this.Context.Cuio;
+					IControlUnitIO controlUnitIO=this.Context.Cuio;
 					for (int i=0; i<commands.Count; i++)
 					{
-						((ICommandWriter)cmdr).Write(commands[i].Cache());
+						((ICommandWriter)controlUnitIO).Write(commands[i].Cache());
 					}
 				}
 				//-------------------------
