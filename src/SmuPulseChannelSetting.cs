@@ -165,7 +165,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     #endregion
 
 
-    #region Kind core setting state fic get/set helpers
+    #region Pulse delay and width settings
     double PulseDelaySetting
     {
       get { return 0; } //instrument pulse delay position reset
@@ -179,7 +179,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     }
     #endregion
 
-    #region //IV Setting interface
+    #region Pulse delay accessors
     IQualifiedDouble GetPulseDelay()
     { return TimingTraits.QualifyPulseDelay(PulseDelaySetting); }
 
@@ -194,16 +194,15 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     { return TimingTraits.PulseDelay.TypicalValues.ToArray(); }
     #endregion
 
-    #region //IV Setting functions
+    #region Pulse delay conforming
     void SetPulseDelayInRange(double value)
     {
-      var tmgPulseDelay = TimingTraits.PulseDelay;
-      PulseDelaySetting = Clip(value, tmgPulseDelay.MinValue, tmgPulseDelay.MaxValue);
+      var delayTraits = TimingTraits.PulseDelay;
+      PulseDelaySetting = Clip(value, delayTraits.MinValue, delayTraits.MaxValue);
     }
 
     void ConformPulseDelayToDuration()
     {
-      var tmgPulseDelay = TimingTraits.PulseDelay;
       // The delay limit depends on the width and the maximum period. A negative limit is stored as
       // 0, so the delay never goes below zero.
       var maxPulseDelay = TimingTraits.GetMaxPulseDelay(DurationSetting,
@@ -213,7 +212,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     }
     #endregion
 
-    #region //IV Setting interface
+    #region Pulse width accessors
     IQualifiedDouble GetDuration()
     { return TimingTraits.QualifyDuration(DurationSetting); }
 
@@ -228,7 +227,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     { return TimingTraits.Duration.TypicalValues.ToArray(); }
     #endregion
 
-    #region //IV Setting functions
+    #region Pulse width conforming
     void SetDurationInRange(double value)
     {
       var durationTraits = TimingTraits.Duration;
