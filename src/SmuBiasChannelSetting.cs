@@ -23,7 +23,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private KeyValuePair<ISmuDirectSamplerFactory, SmuDirectSamplingSwitch> sampling;
         private PolarityFilter polarityFilter;
 
-        #region Predicate TierTest
+        #region Operation range predicates
         /// <summary> 
         /// Detects settings of bias electric power ranging extracting interdepend relation 
         /// of operation range on voltage smu. Change argument according to the detection. 
@@ -90,12 +90,12 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             aad = new Command<Aad>();
             aad.Buffer.Channel = smu.Channel;
             aad.Buffer.AdcType = AdcType.HsAdc;
-            // ri keeps auto ranging only until SetIVRange runs in CollectSetting and replaces it
-            // with a fixed range.
-            ri = new Command<Ri>();     // when specified precision ranging selected by user, this setting replace fixed one at time of executing.
+            // ri and rv keep auto ranging only until SetIVRange runs in CollectSetting and
+            // replaces it with fixed ranges.
+            ri = new Command<Ri>();
             ri.Buffer.Channel = smu.Channel;
             ri.Buffer.Ranging = SmuImRanging.ImAuto;
-            rv = new Command<Rv>();     // when specified precision ranging selected by user, this setting replace fixed one at time of executing.
+            rv = new Command<Rv>();
             rv.Buffer.Channel = smu.Channel;
             rv.Buffer.Ranging = SmuVmRanging.VmAuto;
             sampling = new KeyValuePair<ISmuDirectSamplerFactory, SmuDirectSamplingSwitch>(samplerFactory, new SmuDirectSamplingSwitch(
@@ -382,7 +382,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             }
         }
 
-        #region Implementation of IInstrumentalSetting
+        #region Reading and writing the stored setting
 
         /// <summary>
         /// Source and compliance entries must be present. The output voltage comparison and
@@ -395,23 +395,23 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             ISetReader setReader = null;
             xfer.IO.Get(xfer.Entry.ToString(), out setReader);
 
-            IElementReader<IQualifiedDouble> qualifiedDoubleReader0 = null;
-            setReader.Get(xfer.Entry.Source.ToString(), out qualifiedDoubleReader0);
-            SetSource(qualifiedDoubleReader0.Read(new QualifiedDoubleValueParser()));
+            IElementReader<IQualifiedDouble> sourceReader = null;
+            setReader.Get(xfer.Entry.Source.ToString(), out sourceReader);
+            SetSource(sourceReader.Read(new QualifiedDoubleValueParser()));
 
-            IElementReader<IQualifiedDouble> qualifiedDoubleReader1 = null;
-            setReader.Get(xfer.Entry.Compliance.ToString(), out qualifiedDoubleReader1);
-            SetCompliance(qualifiedDoubleReader1.Read(new QualifiedDoubleValueParser()));
+            IElementReader<IQualifiedDouble> complianceReader = null;
+            setReader.Get(xfer.Entry.Compliance.ToString(), out complianceReader);
+            SetCompliance(complianceReader.Read(new QualifiedDoubleValueParser()));
 
-            IElementReader<IQualifiedDouble> qualifiedDoubleReader2 = null;
-            setReader.Get(xfer.Entry.OutputVoltageComparison.ToString(), out qualifiedDoubleReader2);
-            if (qualifiedDoubleReader2 != null)
-                SetOutputVoltageComparison(qualifiedDoubleReader2.Read(new QualifiedDoubleValueParser()));
+            IElementReader<IQualifiedDouble> comparisonReader = null;
+            setReader.Get(xfer.Entry.OutputVoltageComparison.ToString(), out comparisonReader);
+            if (comparisonReader != null)
+                SetOutputVoltageComparison(comparisonReader.Read(new QualifiedDoubleValueParser()));
 
-            IElementReader<LimitationByPolarity> elementReader3 = null;
-            setReader.Get(xfer.Entry.LimitationByPolarity.ToString(), out elementReader3);
-            if (elementReader3 != null)
-                SetLimitationByPolarity(elementReader3.Read(new EnumParser<LimitationByPolarity>()));
+            IElementReader<LimitationByPolarity> polarityReader = null;
+            setReader.Get(xfer.Entry.LimitationByPolarity.ToString(), out polarityReader);
+            if (polarityReader != null)
+                SetLimitationByPolarity(polarityReader.Read(new EnumParser<LimitationByPolarity>()));
         }
 
         public void Write(XferArgs<ISetWriter, IvTracerSettingXferEntry.ConstantChannelEntry> xfer)
@@ -419,32 +419,32 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             ISetWriter setWriter = null;
             xfer.IO.Get(xfer.Entry.ToString(), out setWriter);
 
-            IElementWriter<IQualifiedDouble> elementWriter0 = null;
-            setWriter.Get(xfer.Entry.Source.ToString(), out elementWriter0);
-            elementWriter0.Write(new QualifiedDoubleValueTextizer(), GetSource());
+            IElementWriter<IQualifiedDouble> sourceWriter = null;
+            setWriter.Get(xfer.Entry.Source.ToString(), out sourceWriter);
+            sourceWriter.Write(new QualifiedDoubleValueTextizer(), GetSource());
 
-            IElementWriter<IQualifiedDouble> elementWriter1 = null;
-            setWriter.Get(xfer.Entry.Compliance.ToString(), out elementWriter1);
-            elementWriter1.Write(new QualifiedDoubleValueTextizer(), GetCompliance());
+            IElementWriter<IQualifiedDouble> complianceWriter = null;
+            setWriter.Get(xfer.Entry.Compliance.ToString(), out complianceWriter);
+            complianceWriter.Write(new QualifiedDoubleValueTextizer(), GetCompliance());
 
             // Entries holding their default values (comparison value zero, NoLimit) are not
             // written; Read keeps the current values when they are absent.
             if (GetOutputVoltageComparison().Value != 0.0)
             {
-                IElementWriter<IQualifiedDouble> elementWriter2 = null;
-                setWriter.Get(xfer.Entry.OutputVoltageComparison.ToString(), out elementWriter2);
-                elementWriter2.Write(new QualifiedDoubleValueTextizer(), GetOutputVoltageComparison());
+                IElementWriter<IQualifiedDouble> comparisonWriter = null;
+                setWriter.Get(xfer.Entry.OutputVoltageComparison.ToString(), out comparisonWriter);
+                comparisonWriter.Write(new QualifiedDoubleValueTextizer(), GetOutputVoltageComparison());
             }
 
             if (GetLimitationByPolarity() != LimitationByPolarity.NoLimit)
             {
-                IElementWriter<LimitationByPolarity> elementWriter3 = null;
-                setWriter.Get(xfer.Entry.LimitationByPolarity.ToString(), out elementWriter3);
-                elementWriter3.Write(new EnumTextizer<LimitationByPolarity>(), GetLimitationByPolarity());
+                IElementWriter<LimitationByPolarity> polarityWriter = null;
+                setWriter.Get(xfer.Entry.LimitationByPolarity.ToString(), out polarityWriter);
+                polarityWriter.Write(new EnumTextizer<LimitationByPolarity>(), GetLimitationByPolarity());
             }
         }
 
-        #endregion Implementation of IInstrumentalSetting.
+        #endregion Reading and writing the stored setting
 
 
         #region Implementation interface ISmuDirectSamplingOperator
@@ -513,7 +513,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             SetIVRange();
             commands.Add(ri);
             commands.Add(rv);
-            ((IInstrumentalSetting)sampling.Value.Sampler).Collect(commands);
+            sampling.Value.Sampler.Collect(commands);
         }
 
         protected override void ConformToUnit(Smu unit)
