@@ -23,7 +23,7 @@ using Agilent.B1500.Test.Methods.TracerTest.ServiceInterface;
 namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 {
     /// <summary>
-    /// Instrumental settings for SMUs quipped for V pulsed bias
+    /// Instrumental settings for SMUs equipped for V pulsed bias
     /// </summary>
     public class SmuVPulseBiasChannelSetting : SmuVBiasChannelSetting, ISmuPulseOutputSetting, ISmuPulseBaseSetting
     {
@@ -97,7 +97,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         }
 
         /// <summary>
-        /// ISmuPulseSetting.PulseSet implementation
+        /// ISmuPulseOutputSetting.PulseSet implementation
         /// </summary>
         public event EventHandler PulseSet
         {
