@@ -84,7 +84,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             wnx = new Command<InstrumentIntrinsics.Wnx>();
             wnx.Buffer.Channel = smu.Channel;
             wnx.Buffer.OutputMode = WnxOutputMode.Step;
-            { var codableScalar = (MbrIntegralAsciiCommandParameter)SmuVsRanging.VsAuto; wnx.Buffer.RangingCode = codableScalar.Code; }
+            wnx.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
             wnx.Buffer.Start = 0;
             wnx.Buffer.Stop = wnx.Buffer.Start;
             // Initial compliance is 0.0001 with source 0. These match the dv defaults below.
@@ -94,12 +94,12 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             dv = new Command<InstrumentIntrinsics.Dv>();
             dv.Buffer.Channel = smu.Channel;
             dv.Buffer.Ranging = SmuVsRanging.VsAuto;
-            { var codableScalar = (MbrIntegralAsciiCommandParameter)SmuVsRanging.VsAuto; dv.Buffer.RangingCode = codableScalar.Code; }
+            dv.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
             dv.Buffer.Source = 0;
             dv.Buffer.Compliance = 0.0001;
 
-            // Runs after both commands exist, because range prediction reads SourceSetting and
-            // ComplianceSetting.
+            // Replaces the auto measurement ranging set up by the base with fixed ranges for the
+            // unit's model.
             SetIVRange();
         }
 
@@ -111,18 +111,18 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             : base(Typesafe.ThrowForNull(x))
         {
             wnx = new Command<InstrumentIntrinsics.Wnx>();
-            wnx.Buffer.Channel = ((ChannelUnit)GetUnit(x)).Channel;
+            wnx.Buffer.Channel = GetUnit(x).Channel;
             wnx.Buffer.OutputMode = WnxOutputMode.Step;
-            { var codableScalar = (MbrIntegralAsciiCommandParameter)SmuVsRanging.VsAuto; wnx.Buffer.RangingCode = codableScalar.Code; }
+            wnx.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
             wnx.Buffer.Start = 0;
             wnx.Buffer.Stop = wnx.Buffer.Start;
             wnx.Buffer.Compliance = 0.0001;
             wnx.Buffer.PowerCompliance = 0;
 
             dv = new Command<InstrumentIntrinsics.Dv>();
-            dv.Buffer.Channel = ((ChannelUnit)GetUnit(x)).Channel;
+            dv.Buffer.Channel = GetUnit(x).Channel;
             dv.Buffer.Ranging = SmuVsRanging.VsAuto;
-            { var codableScalar = (MbrIntegralAsciiCommandParameter)SmuVsRanging.VsAuto; dv.Buffer.RangingCode = codableScalar.Code; }
+            dv.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
             dv.Buffer.Source = 0;
             dv.Buffer.Compliance = 0.0001;
 
@@ -214,8 +214,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <returns>Output order setting</returns>
         protected override int GetOutputOrder()
         {
-            // Truncates the stored output number to int.
-            return (int)wnx.Buffer.OutputNumber;
+            return wnx.Buffer.OutputNumber;
         }
 
         /// <summary>
