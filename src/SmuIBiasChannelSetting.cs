@@ -224,15 +224,15 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 			PulseBaseSetting =
 				InstrumentalSetting.AbsClip(value, Traits.GetMaxIPulseBaseForVCompliance(0));
 			// After clipping, the value is rounded to the resolution of the range it now falls in.
-			PulseBaseSetting = ((QualifiedDoubleBase)
-				InstrumentalSetting.Qualify(PulseBaseSetting, PredicateIsRange(PulseBaseSetting, PulsePeakSetting).Resolution)).Value;
+			PulseBaseSetting =
+				InstrumentalSetting.Qualify(PulseBaseSetting, PredicateIsRange(PulseBaseSetting, PulsePeakSetting).Resolution).Value;
 		}
 
 		private void SetPulsePeakInRange(double value) {
 			PulsePeakSetting =
 				InstrumentalSetting.AbsClip(value, Traits.GetMaxIPulsePeakForVCompliance(0));
-			PulsePeakSetting = ((QualifiedDoubleBase)
-				InstrumentalSetting.Qualify(PulsePeakSetting, PredicateIsRange(PulseBaseSetting, PulsePeakSetting).Resolution)).Value;
+			PulsePeakSetting =
+				InstrumentalSetting.Qualify(PulsePeakSetting, PredicateIsRange(PulseBaseSetting, PulsePeakSetting).Resolution).Value;
 		}
 
 		private void ConformPulseBaseToPulsePeak() {

@@ -47,7 +47,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             : base(Typesafe.ThrowForNull(x))
         {
             this.wnx = new Command<Wnx>();
-            this.wnx.Buffer.Channel = ((ChannelUnit)GetUnit(x)).Channel;
+            this.wnx.Buffer.Channel = GetUnit(x).Channel;
             this.wnx.Buffer.OutputMode = Wnx.OutputModes.Constant;
             this.wnx.Buffer.RangingCode = SmuIsRanging.IsAuto.Code;
             this.wnx.Buffer.Start = 0;
@@ -56,7 +56,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             this.wnx.Buffer.PowerCompliance = 0;
 
             this.di = new Command<Di>();
-            this.di.Buffer.Channel = ((ChannelUnit)GetUnit(x)).Channel;
+            this.di.Buffer.Channel = GetUnit(x).Channel;
             this.di.Buffer.Ranging = SmuIsRanging.IsAuto;
             this.di.Buffer.RangingCode = SmuIsRanging.IsAuto.Code;
             this.di.Buffer.Source = 0;
