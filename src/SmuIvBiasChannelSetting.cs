@@ -292,9 +292,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                                            out SmuBiasChannelSetting function,
                                            out SmuPulseChannelSetting pulse)
         {
-            // The cast to object forces a reference null test, bypassing any overloaded ==
-            // operator on the setting type.
-            function = ((object)vSetting == null) ? new SmuVStepBiasChannelSetting(context, smu) : new SmuVStepBiasChannelSetting(vSetting);
+            function = (vSetting == null) ? new SmuVStepBiasChannelSetting(context, smu) : new SmuVStepBiasChannelSetting(vSetting);
             // A new pulse setting is created every time, so pulse values are not carried across a
             // mode switch.
             pulse = new SmuPulseChannelSetting(context, smu);
@@ -306,7 +304,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                                            out SmuBiasChannelSetting function,
                                            out SmuPulseChannelSetting pulse)
         {
-            function = ((object)iSetting == null) ? new SmuIStepBiasChannelSetting(context, smu) : new SmuIStepBiasChannelSetting(iSetting);
+            function = (iSetting == null) ? new SmuIStepBiasChannelSetting(context, smu) : new SmuIStepBiasChannelSetting(iSetting);
             pulse = new SmuPulseChannelSetting(context, smu);
         }
     }
