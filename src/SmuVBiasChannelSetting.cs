@@ -20,8 +20,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     /// </summary>
     public abstract class SmuVBiasChannelSetting : SmuBiasChannelSetting
     {
-        // constructor ///////////////////////////////////////////////////////
-
         protected SmuVBiasChannelSetting(ISetupContext context, Smu smu) : base(context, smu, new SmuIVDirectSamplerFactory())
         {
         }
@@ -63,7 +61,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
             return result;
         }
-        // implementation (ChannelDataAcquirableMeasurementChannel) //////////
 
         private ChannelDataGenerator CreateVsDataGenerator(DatumDescriptor vDatum)
         {
@@ -72,8 +69,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             return new SmuVBiasDataGenerator(
                 vDatum, this.Traits, this.CreateRangePredicate(), this.GetSource().Value);
         }
-
-        // subclass responsibility ///////////////////////////////////////////
 
         protected abstract ISmuVsRangePredicate CreateRangePredicate();
 
