@@ -142,9 +142,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 			if (index < 0 || index >= channels.Count) {
 				throw new ArgumentOutOfRangeException();
 			}
-			SmuIvBiasChannelSetting unit = channels[index];
+			SmuIvBiasChannelSetting channel = channels[index];
 			channels.RemoveAt(index);
-			return unit;
+			return channel;
 		}
 
 		public bool Predicate(
