@@ -63,8 +63,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // A nullified channel has nothing to move and always passes.
             if (Nullified) return true;
 
-            var pass = true;
-            return pass && function.TestStillness();
+            return function.TestStillness();
         }
 
         public void Read(XferArgs<ISetReader, IvTracerSettingXferEntry.PrimarySweepChannelEntry> xfer)
@@ -256,13 +255,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// </summary>
         private static void CreateForVStaircase(ISetupContext context, Smu smu, ISmuSweepPredicate stepping, SmuPrimaryVSweepChannelSetting vSetting, out SmuPrimarySweepChannelSetting function, out SmuPulseChannelSetting pulse)
         {
-            function = vSetting == null ? (SmuPrimarySweepChannelSetting)new SmuPrimaryVStaircaseSweepChannelSetting(context, smu, stepping) : new SmuPrimaryVStaircaseSweepChannelSetting(vSetting);
+            function = vSetting == null ? new SmuPrimaryVStaircaseSweepChannelSetting(context, smu, stepping) : new SmuPrimaryVStaircaseSweepChannelSetting(vSetting);
             pulse = new SmuPulseChannelSetting(context, smu);
         }
 
         private static void CreateForIStaircase(ISetupContext context, Smu smu, ISmuSweepPredicate stepping, SmuPrimaryISweepChannelSetting iSetting, out SmuPrimarySweepChannelSetting function, out SmuPulseChannelSetting pulse)
         {
-            function = iSetting == null ? (SmuPrimarySweepChannelSetting)new SmuPrimaryIStaircaseSweepChannelSetting(context, smu, stepping) : new SmuPrimaryIStaircaseSweepChannelSetting(iSetting);
+            function = iSetting == null ? new SmuPrimaryIStaircaseSweepChannelSetting(context, smu, stepping) : new SmuPrimaryIStaircaseSweepChannelSetting(iSetting);
             pulse = new SmuPulseChannelSetting(context, smu);
         }
 
@@ -318,8 +317,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             if (Nullified) return true;
 
-            var pass = true;
-            return pass && function.TestStillness();
+            return function.TestStillness();
         }
 
         public void Read(XferArgs<ISetReader, IvTracerSettingXferEntry.SecondarySweepChannelEntry> xfer)
@@ -490,13 +488,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         private static void CreateForVStaircase(ISetupContext context, Smu smu, IStepSetting stepping, SmuSecondaryVSweepChannelSetting vSetting, out SmuSecondarySweepChannelSetting function, out SmuPulseChannelSetting pulse)
         {
-            function = vSetting == null ? (SmuSecondarySweepChannelSetting)new SmuSecondaryVStaircaseSweepChannelSetting(context, smu, stepping) : new SmuSecondaryVStaircaseSweepChannelSetting(vSetting);
+            function = vSetting == null ? new SmuSecondaryVStaircaseSweepChannelSetting(context, smu, stepping) : new SmuSecondaryVStaircaseSweepChannelSetting(vSetting);
             pulse = new SmuPulseChannelSetting(context, smu);
         }
 
         private static void CreateForIStaircase(ISetupContext context, Smu smu, IStepSetting stepping, SmuSecondaryISweepChannelSetting iSetting, out SmuSecondarySweepChannelSetting function, out SmuPulseChannelSetting pulse)
         {
-            function = iSetting == null ? (SmuSecondarySweepChannelSetting)new SmuSecondaryIStaircaseSweepChannelSetting(context, smu, stepping) : new SmuSecondaryIStaircaseSweepChannelSetting(iSetting);
+            function = iSetting == null ? new SmuSecondaryIStaircaseSweepChannelSetting(context, smu, stepping) : new SmuSecondaryIStaircaseSweepChannelSetting(iSetting);
             pulse = new SmuPulseChannelSetting(context, smu);
         }
 
