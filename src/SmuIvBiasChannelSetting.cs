@@ -255,7 +255,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         private void SwitchToV()
         {
-            // The "as" cast passes the current setting only when it already has the same polarity.
+            // The "as" cast passes the current setting only when it already forces voltage.
             // Otherwise it passes null and a default setting is built. Either way a new step
             // setting and a new pulse setting replace the old ones.
             CreateForVStep(this.Context, InstrumentalSetting.SecureSmu(this.Context, this.Unit), this.function as SmuVBiasChannelSetting, out this.function, out this.pulse);
