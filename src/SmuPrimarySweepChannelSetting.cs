@@ -373,21 +373,21 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 				SetOutputVoltageComparison(ovc.Read(new QualifiedDoubleValueParser()));
 			}
 
-			IElementReader<IQualifiedDouble> lp = null;
-			set.Get(xfer.Entry.PowerCompliance.ToString(), ref lp);
-			SetPowerCompliance(lp.Read(new QualifiedDoubleValueParser()));
+			IElementReader<IQualifiedDouble> powerCompliance = null;
+			set.Get(xfer.Entry.PowerCompliance.ToString(), ref powerCompliance);
+			SetPowerCompliance(powerCompliance.Read(new QualifiedDoubleValueParser()));
 
-			IElementReader<IQualifiedDouble> lc = null;
-			set.Get(xfer.Entry.Compliance.ToString(), ref lc);
-			SetCompliance(lc.Read(new QualifiedDoubleValueParser()));
+			IElementReader<IQualifiedDouble> compliance = null;
+			set.Get(xfer.Entry.Compliance.ToString(), ref compliance);
+			SetCompliance(compliance.Read(new QualifiedDoubleValueParser()));
 
-			IElementReader<IQualifiedDouble> vStop = null;
-			set.Get(xfer.Entry.Stop.ToString(), ref vStop);
-			SetStop(vStop.Read(new QualifiedDoubleValueParser()));
+			IElementReader<IQualifiedDouble> stop = null;
+			set.Get(xfer.Entry.Stop.ToString(), ref stop);
+			SetStop(stop.Read(new QualifiedDoubleValueParser()));
 
-			IElementReader<IQualifiedDouble> vStart = null;
-			set.Get(xfer.Entry.Start.ToString(), ref vStart);
-			SetStart(vStart.Read(new QualifiedDoubleValueParser()));
+			IElementReader<IQualifiedDouble> start = null;
+			set.Get(xfer.Entry.Start.ToString(), ref start);
+			SetStart(start.Read(new QualifiedDoubleValueParser()));
 		}
 
 		/// <summary>
@@ -398,21 +398,21 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 			ISetWriter set = null;
 			xfer.IO.Get(xfer.Entry.ToString(), ref set);
 
-			IElementWriter<IQualifiedDouble> vStart = null;
-			set.Get(xfer.Entry.Start.ToString(), ref vStart);
-			vStart.Write(new QualifiedDoubleValueTextizer(), GetStart());
+			IElementWriter<IQualifiedDouble> start = null;
+			set.Get(xfer.Entry.Start.ToString(), ref start);
+			start.Write(new QualifiedDoubleValueTextizer(), GetStart());
 
-			IElementWriter<IQualifiedDouble> vStop = null;
-			set.Get(xfer.Entry.Stop.ToString(), ref vStop);
-			vStop.Write(new QualifiedDoubleValueTextizer(), GetStop());
+			IElementWriter<IQualifiedDouble> stop = null;
+			set.Get(xfer.Entry.Stop.ToString(), ref stop);
+			stop.Write(new QualifiedDoubleValueTextizer(), GetStop());
 
-			IElementWriter<IQualifiedDouble> lc = null;
-			set.Get(xfer.Entry.Compliance.ToString(), ref lc);
-			lc.Write(new QualifiedDoubleValueTextizer(), GetCompliance());
+			IElementWriter<IQualifiedDouble> compliance = null;
+			set.Get(xfer.Entry.Compliance.ToString(), ref compliance);
+			compliance.Write(new QualifiedDoubleValueTextizer(), GetCompliance());
 
-			IElementWriter<IQualifiedDouble> lp = null;
-			set.Get(xfer.Entry.PowerCompliance.ToString(), ref lp);
-			lp.Write(new QualifiedDoubleValueTextizer(), GetPowerCompliance());
+			IElementWriter<IQualifiedDouble> powerCompliance = null;
+			set.Get(xfer.Entry.PowerCompliance.ToString(), ref powerCompliance);
+			powerCompliance.Write(new QualifiedDoubleValueTextizer(), GetPowerCompliance());
 
 			if (GetOutputVoltageComparison().Value != 0.0) {
 				IElementWriter<IQualifiedDouble> ovc = null;

@@ -239,38 +239,38 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			xfer.IO.Get(xfer.Entry.ToString(), out entire);
 
 			//	restore: SCT
-			IElementReader<SweepMode> child1 = null;
-			entire.Get(xfer.Entry.Mode.ToString(), out child1);
+			IElementReader<SweepMode> mode = null;
+			entire.Get(xfer.Entry.Mode.ToString(), out mode);
 			// Mode is restored before polarity, step count and interlacing; SetMode may notify the
 			// surrogate of a mode change.
-			this.SetMode(child1.Read(new SweepModeParser()));
+			this.SetMode(mode.Read(new SweepModeParser()));
 
 			//	restore: SCP
-			IElementReader<SweepPolarity> child2 = null;
-			entire.Get(xfer.Entry.Polarity.ToString(), out child2);
+			IElementReader<SweepPolarity> polarity = null;
+			entire.Get(xfer.Entry.Polarity.ToString(), out polarity);
 			// A missing polarity entry restores as None, unlike mode, step count and interlacing,
 			// which must be present.
-			this.SetPolarity((child2 == null) ? (SweepPolarity.None) :
-					child2.Read(new EnumParser<SweepPolarity>()));
+			this.SetPolarity((polarity == null) ? (SweepPolarity.None) :
+					polarity.Read(new EnumParser<SweepPolarity>()));
 
 			//	restore: SNP
-			IElementReader<int> child3 = null;
-			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out child3);
-			this.SetStepCount(child3.Read(new IntParser()));
+			IElementReader<int> stepCount = null;
+			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out stepCount);
+			this.SetStepCount(stepCount.Read(new IntParser()));
 
 			//	restore: SMP
-			IElementReader<int> child4 = null;
-			entire.Get(xfer.Entry.Interlacing.ToString(), out child4);
+			IElementReader<int> interlacing = null;
+			entire.Get(xfer.Entry.Interlacing.ToString(), out interlacing);
 			// Restored after polarity, since setting the count rebuilds the duplex from the
 			// current polarity.
-			this.SetInterlacingCount(child4.Read(new IntParser()));
+			this.SetInterlacingCount(interlacing.Read(new IntParser()));
 
 			//	restore: SPT
-			IElementReader<IQualifiedDouble> child5 = null;
-			entire.Get(xfer.Entry.HoldTime.ToString(), out child5);
+			IElementReader<IQualifiedDouble> holdTime = null;
+			entire.Get(xfer.Entry.HoldTime.ToString(), out holdTime);
 			// Hold time is optional on restore; when absent the current value is kept.
-			if (child5 != null) {
-				this.SetHoldTime(child5.Read(new QualifiedDoubleValueParser()));
+			if (holdTime != null) {
+				this.SetHoldTime(holdTime.Read(new QualifiedDoubleValueParser()));
 			}
 		}
 
@@ -280,29 +280,29 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			xfer.IO.Get(xfer.Entry.ToString(), out entire);
 
 			//	store: SPT
-			IElementWriter<IQualifiedDouble> child1 = null;
-			entire.Get(xfer.Entry.HoldTime.ToString(), out child1);
-			child1.Write(new QualifiedDoubleValueTextizer(), this.GetHoldTime());
+			IElementWriter<IQualifiedDouble> holdTime = null;
+			entire.Get(xfer.Entry.HoldTime.ToString(), out holdTime);
+			holdTime.Write(new QualifiedDoubleValueTextizer(), this.GetHoldTime());
 
 			//	store: SCT
-			IElementWriter<SweepMode> child2 = null;
-			entire.Get(xfer.Entry.Mode.ToString(), out child2);
-			child2.Write(new SweepModeTextizer(), this.GetMode());
+			IElementWriter<SweepMode> mode = null;
+			entire.Get(xfer.Entry.Mode.ToString(), out mode);
+			mode.Write(new SweepModeTextizer(), this.GetMode());
 
 			//	store: SCP
-			IElementWriter<SweepPolarity> child3 = null;
-			entire.Get(xfer.Entry.Polarity.ToString(), out child3);
-			child3.Write(new EnumTextizer<SweepPolarity>(), this.GetPolarity());
+			IElementWriter<SweepPolarity> polarity = null;
+			entire.Get(xfer.Entry.Polarity.ToString(), out polarity);
+			polarity.Write(new EnumTextizer<SweepPolarity>(), this.GetPolarity());
 
 			//	store: SNP
-			IElementWriter<int> child4 = null;
-			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out child4);
-			child4.Write(new IntTextizer(), this.GetStepCount());
+			IElementWriter<int> stepCount = null;
+			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out stepCount);
+			stepCount.Write(new IntTextizer(), this.GetStepCount());
 
 			//	store: SMP
-			IElementWriter<int> child5 = null;
-			entire.Get(xfer.Entry.Interlacing.ToString(), out child5);
-			child5.Write(new IntTextizer(), this.GetInterlacing().Count);
+			IElementWriter<int> interlacing = null;
+			entire.Get(xfer.Entry.Interlacing.ToString(), out interlacing);
+			interlacing.Write(new IntTextizer(), this.GetInterlacing().Count);
 		}
 
 		protected override void ApplySetting()
