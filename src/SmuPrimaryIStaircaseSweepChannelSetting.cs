@@ -57,7 +57,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             base.CollectSetting(commands);
 
             ISweepSetting sweep = stepping.PredicateSweepSetting();
-            IIndexer border = sweep.Interlacing;
+            IIndexer interlacing = sweep.Interlacing;
             IIndexer duplex = sweep.Duplex;
             double gain = sweep.Gain;
 
@@ -66,7 +66,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // Emit the plain command when there is neither interlacing nor a double-direction
             // sweep, or when the command is not cached and this is the first direction pass;
             // otherwise an interlaced variant may be sent.
-            if (border.Count*duplex.Count == 1 || !TestDuplexStillness(wi, duplex))
+            if (interlacing.Count*duplex.Count == 1 || !TestDuplexStillness(wi, duplex))
             {
                 // Rebuilding the interlaced copy from a cache-cleared command keeps it in step
                 // with the current settings, so a later interlaced pass starts from fresh values.
@@ -83,7 +83,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 // single-direction sweep and only when its buffer still matches; a
                 // double-direction sweep always gets a new copy with start and stop multiplied by
                 // the gain.
-                if (border.Index == 0)
+                if (interlacing.Index == 0)
                 {
                     commands.Add(interlaced = duplex.Count == 1
                         ? (interlaced.BufferEquals(wi) ? interlaced : new Command<Wi>(wi))

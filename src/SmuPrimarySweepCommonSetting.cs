@@ -100,11 +100,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			set
 			{
 				lock (sync) {
-					SweepPolarity spolarity = GetPolarity();
+					SweepPolarity polarity = GetPolarity();
 					// The parse starts from the current polarity, so the value passed by ref is
 					// what SetPolarity gets when the name does not match.
-					value.ThrowForNull().Name.ParseAsCaseInsensitiveEnum(ref spolarity);
-					SetPolarity(spolarity);
+					value.ThrowForNull().Name.ParseAsCaseInsensitiveEnum(ref polarity);
+					SetPolarity(polarity);
 				}
 			}
 		}
@@ -174,10 +174,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			get
 			{
 				lock (sync) {
-					int[] a = GetInterlacingCounts();
-					var q = new IQualifiedDouble[a.Length];
-					for (int i = 0; i < a.Length; i++) { q[i] = new IntegralQualifiedDouble(a[i]); }
-					return (q);
+					int[] counts = GetInterlacingCounts();
+					var qualified = new IQualifiedDouble[counts.Length];
+					for (int i = 0; i < counts.Length; i++) { qualified[i] = new IntegralQualifiedDouble(counts[i]); }
+					return (qualified);
 				}
 			}
 		}
@@ -339,10 +339,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
 		protected double GetGain()
 		{
-			SweepPolarity spolarity = GetPolarity();
+			SweepPolarity polarity = GetPolarity();
 			// Only a NegToPos sweep flips sign, and only on the second duplex leg (index 1); every
 			// other case keeps a gain of 1.0.
-			return ((spolarity == SweepPolarity.NegToPos) ?
+			return ((polarity == SweepPolarity.NegToPos) ?
 					((GetDuplex().Index == 1) ? (-1.0) : (1.0)) : (1.0));
 		}
 

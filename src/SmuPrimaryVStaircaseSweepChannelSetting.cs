@@ -65,11 +65,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     protected override void CollectSetting(List<ICommandCache> commands)
     {
       base.CollectSetting(commands);
-      var singlex = stepping.PredicateSweepSetting();
-      var interlacing = singlex.Interlacing;
-      var duplex = singlex.Duplex;
-      var gain = singlex.Gain;
-      SetMcwsParams(singlex);
+      var sweep = stepping.PredicateSweepSetting();
+      var interlacing = sweep.Interlacing;
+      var duplex = sweep.Duplex;
+      var gain = sweep.Gain;
+      SetMcwsParams(sweep);
       //previous and present wv is identical
       if (interlacing.Count * duplex.Count == 1
           || !TestDuplexStillness(wv, duplex))
@@ -92,13 +92,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       #region pdict.Buffer.Start & pdict.Buffer.Stop
       // Later passes scale the range by gain, narrow it and snap it to range resolution. Example:
       // gain 2 with start 1 and stop 3 gives 2 and 6 before narrowing.
-      var start0 = gain * wv.Buffer.Start;
-      var stop0 = gain * wv.Buffer.Stop;
-      PredicateInterlacedRange(ref start0, ref stop0);
-      interlaced.Buffer.Start = Qualify(start0,
-                                PredicateVsRange(start0).Resolution).Value;
-      interlaced.Buffer.Stop = Qualify(stop0,
-                                PredicateVsRange(stop0).Resolution).Value;
+      var start = gain * wv.Buffer.Start;
+      var stop = gain * wv.Buffer.Stop;
+      PredicateInterlacedRange(ref start, ref stop);
+      interlaced.Buffer.Start = Qualify(start,
+                                PredicateVsRange(start).Resolution).Value;
+      interlaced.Buffer.Stop = Qualify(stop,
+                                PredicateVsRange(stop).Resolution).Value;
       // One step fewer than wv on interlaced passes.
       interlaced.Buffer.Step = wv.Buffer.Step - 1;
       commands.Add(interlaced);
@@ -111,13 +111,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     protected override void PredicateInterlacedSweepRange(out double start,
                                                           out double stop)
     {
-      var singlex = stepping.PredicateSweepSetting();
-      var gain = singlex.Gain;
+      var sweep = stepping.PredicateSweepSetting();
+      var gain = sweep.Gain;
       start = gain * wv.Buffer.Start;
       stop = gain * wv.Buffer.Stop;
       // Only passes after the first are narrowed and resolution-snapped; pass 0 reports the plain
       // gain-scaled range.
-      if (0 < singlex.Interlacing.Index)
+      if (0 < sweep.Interlacing.Index)
       {
         PredicateInterlacedRange(ref start, ref stop);
         #region values resolution
@@ -398,10 +398,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
     static Command<Wv> Magnify(Command<Wv> wv, double gain)
     {
-      var x = new Command<Wv>(wv);
-      x.Buffer.Start *= gain;
-      x.Buffer.Stop *= gain;
-      return x;
+      var magnified = new Command<Wv>(wv);
+      magnified.Buffer.Start *= gain;
+      magnified.Buffer.Stop *= gain;
+      return magnified;
     }
     #endregion
 

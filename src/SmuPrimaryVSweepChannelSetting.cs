@@ -74,9 +74,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 // Start and stop have opposite signs. The nominal range of the larger magnitude is
                 // used symmetrically, with each end given its own sign.
                 double minAbs = AbsMin(start, stop);
-                double absmax = AbsMax(start, stop);
-                double nominal = SmuVsRangeNominalValueFinder.Find(Traits, absmax);
-                Map(Math.Sign(minAbs) * nominal, Math.Sign(absmax) * nominal, ref minimum, ref maximum);
+                double maxAbs = AbsMax(start, stop);
+                double nominal = SmuVsRangeNominalValueFinder.Find(Traits, maxAbs);
+                Map(Math.Sign(minAbs) * nominal, Math.Sign(maxAbs) * nominal, ref minimum, ref maximum);
             }
         }
 

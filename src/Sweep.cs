@@ -60,13 +60,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			}
 			else
 			{
-				double lo = InstrumentalSetting.AbsMin(start, stop);
-				double hi = InstrumentalSetting.AbsMax(start, stop);
-				double nominal = SmuIsRangeNominalValueFinder.Find(Traits, hi);
+				double minAbs = InstrumentalSetting.AbsMin(start, stop);
+				double maxAbs = InstrumentalSetting.AbsMax(start, stop);
+				double nominal = SmuIsRangeNominalValueFinder.Find(Traits, maxAbs);
 				InstrumentalSetting.Map
 				(
-					Math.Sign(lo) * nominal,
-					Math.Sign(hi) * nominal,
+					Math.Sign(minAbs) * nominal,
+					Math.Sign(maxAbs) * nominal,
 					ref minimum,
 					ref maximum
 				);
