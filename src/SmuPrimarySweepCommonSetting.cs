@@ -27,7 +27,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 		private readonly SweepModeDescriptorMap sweepModes;
 
 		/// <summary>
-		/// Interface access takes the lock; the public read-only properties below read without it.
+		/// Interface access takes the lock; the public properties below go without it.
 		/// </summary>
 		IQualifiedDouble ISmuPrimarySweepCommonSetting.HoldTime
 		{

@@ -55,7 +55,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       SetIVRange();
     }
 
-    #region IDS: actual traffic to/from instrument
+    #region commands sent to the instrument
     void SetMcwsParams(ISweepSetting sweep)
     {
       wv.Buffer.Mode = sweep.Mode;
@@ -70,7 +70,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       var duplex = sweep.Duplex;
       var gain = sweep.Gain;
       SetMcwsParams(sweep);
-      //previous and present wv is identical
+      //no interlacing or duplex, or wv changed on the first duplex leg: wv itself is sent
       if (interlacing.Count * duplex.Count == 1
           || !TestDuplexStillness(wv, duplex))
       {
@@ -79,7 +79,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         commands.Add(wv);
         return;
       }
-      // ripple promotion
+      // first interlacing pass: wv as is, or magnified by gain for a duplex sweep
       if (0 == interlacing.Index)
       {
         commands.Add(1 != duplex.Count
@@ -89,7 +89,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                            : interlaced);
         return;
       }
-      #region pdict.Buffer.Start & pdict.Buffer.Stop
+      #region start and stop of later interlacing passes
       // Later passes scale the range by gain, narrow it and snap it to range resolution. Example:
       // gain 2 with start 1 and stop 3 gives 2 and 6 before narrowing.
       var start = gain * wv.Buffer.Start;
@@ -160,7 +160,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     { return; }
     #endregion
 
-    #region SMU SMU Primary V interface
+    #region SMU Primary V interface
 
     #region sweep v range & resolution
     protected override IDescriptor GetSweepRange()
@@ -173,7 +173,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     { return CreateDescriptorSet(SmuVsRanging.VsAuto.Name); }
     #endregion
 
-    #region bias v
+    #region sweep v start & stop
     protected override IQualifiedDouble GetStart()
     { return Qualify(StartSetting, PredicateVsRange(StartSetting).Resolution); }
 
@@ -252,7 +252,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     #endregion
 
 
-    #region IV Setting state fic get/set helpers
+    #region IV setting state getters and range predicate
 
     protected override double GetStartSetting()
     { return StartSetting; }
@@ -303,7 +303,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     #endregion
 
 
-    #region IV setting state fic functions
+    #region IV setting state ranging and conforming functions
     /// <param name="value">start/stop value</param>
     /// <returns>vs range descriptor</returns>
     SmuVsRange PredicateVsRange(double value)
