@@ -17,11 +17,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             wi.Buffer.Channel = smu.Channel;
             wi.Buffer.Mode = SweepMode.LinearSingle;
             wi.Buffer.RangingCode = SmuIsRanging.IsAuto.Code;
-            wi.Buffer.Start = 0.0;
-            wi.Buffer.Stop = 0.0;
+            wi.Buffer.Start = Default.Start;
+            wi.Buffer.Stop = Default.Stop;
             wi.Buffer.Step = 101;
-            wi.Buffer.Compliance = 1.0;
-            wi.Buffer.PowerCompliance = 0.0;
+            wi.Buffer.Compliance = Default.Compliance;
+            wi.Buffer.PowerCompliance = Default.PowerCompliance;
             interlaced = new Command<Wi>(wi);
 
             SetIVRange();
@@ -34,11 +34,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             wi.Buffer.Channel = GetUnit(x).Channel;
             wi.Buffer.Mode = SweepMode.LinearSingle;
             wi.Buffer.RangingCode = SmuIsRanging.IsAuto.Code;
-            wi.Buffer.Start = 0.0;
-            wi.Buffer.Stop = 0.0;
+            wi.Buffer.Start = Default.Start;
+            wi.Buffer.Stop = Default.Stop;
             wi.Buffer.Step = 101;
-            wi.Buffer.Compliance = 1.0;
-            wi.Buffer.PowerCompliance = 0.0;
+            wi.Buffer.Compliance = Default.Compliance;
+            wi.Buffer.PowerCompliance = Default.PowerCompliance;
             interlaced = new Command<Wi>(wi);
 
             SmuPrimarySweepChannelSetting.Adopt(this, x);

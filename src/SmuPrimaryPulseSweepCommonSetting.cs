@@ -21,7 +21,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			(ISetupContext context, ISmuSweepModeSurrogate surrogate) : base(context)
 		{
 			this.polarity = SweepPolarity.None;
-			this.indexer = CreateIndexer(1);
+			this.indexer = CreateIndexer(InterlacingCountTraits.DefaultValue);
 			this.duplex = CreateDuplex(this.polarity);
 			this.surrogate = surrogate.ThrowForNull();
 		}

@@ -24,10 +24,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 		{
 			this.mcwsParams = new Command<McwsParams>();
 			this.mcwsParams.Buffer.Mode = SweepMode.LinearSingle;
-			this.mcwsParams.Buffer.NumOfStep = 101;
+			this.mcwsParams.Buffer.NumOfStep = InterlacingCountTraits.DefaultStepCount;
 			this.interlaced = new Command<McwsParams>(this.mcwsParams);
 			this.polarity = SweepPolarity.None;
-			this.indexer = CreateIndexer(1);
+			this.indexer = CreateIndexer(InterlacingCountTraits.DefaultValue);
 			this.duplex = CreateDuplex(this.polarity);
 			this.surrogate = surrogate.ThrowForNull();
 		}

@@ -24,11 +24,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       wv.Buffer.Channel = smu.Channel;
       wv.Buffer.Mode = SweepMode.LinearSingle;
       wv.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
-      wv.Buffer.Start = 0;
-      wv.Buffer.Stop = 0;
+      wv.Buffer.Start = Default.Start;
+      wv.Buffer.Stop = Default.Stop;
       wv.Buffer.Step = 101;
-      wv.Buffer.Compliance = 0.0001;
-      wv.Buffer.PowerCompliance = 0;
+      wv.Buffer.Compliance = Default.Compliance;
+      wv.Buffer.PowerCompliance = Default.PowerCompliance;
       // The interlaced copy starts equal to wv, so the first CollectSetting pass sees no
       // difference and adds wv unchanged.
       interlaced = new Command<Wv>(wv);
@@ -43,11 +43,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       wv.Buffer.Channel = GetUnit(x).Channel;
       wv.Buffer.Mode = SweepMode.LinearSingle;
       wv.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
-      wv.Buffer.Start = 0;
-      wv.Buffer.Stop = 0;
+      wv.Buffer.Start = Default.Start;
+      wv.Buffer.Stop = Default.Stop;
       wv.Buffer.Step = 101;
-      wv.Buffer.Compliance = 0.0001;
-      wv.Buffer.PowerCompliance = 0;
+      wv.Buffer.Compliance = Default.Compliance;
+      wv.Buffer.PowerCompliance = Default.PowerCompliance;
       interlaced = new Command<Wv>(wv);
       // Adopt runs before SetIVRange, so the copied settings are the ones that get fitted to the
       // instrument ranges.
