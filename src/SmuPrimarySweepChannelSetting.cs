@@ -470,7 +470,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 			SetIVRange();
 			commands.Add(this.ri);
 			commands.Add(this.rv);
-			((IInstrumentalSetting)this.sampling.Value.Sampler).Collect(commands);
+			this.sampling.Value.Sampler.Collect(commands);
 		}
 
 		/// <summary>
@@ -663,7 +663,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 		}
 
 		private IQualifiedDouble[] GetStepCounts() {
-			IQualifiedDouble[] counts = new IQualifiedDouble[] {
+			return new IQualifiedDouble[] {
 				new IntegralQualifiedDouble(1),
 				new IntegralQualifiedDouble(11),
 				new IntegralQualifiedDouble(21),
@@ -673,7 +673,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 				new IntegralQualifiedDouble(501),
 				new IntegralQualifiedDouble(1001)
 			};
-			return counts;
 		}
 	}
 }

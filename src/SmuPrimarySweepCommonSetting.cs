@@ -381,7 +381,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
 		private static IQualifiedDouble[] GetHoldTimes()
 		{
-			var q = new IQualifiedDouble[] {
+			return new IQualifiedDouble[] {
 					new FullScaleQualifiedDouble(0.000),
 					new FullScaleQualifiedDouble(0.010),
 					new FullScaleQualifiedDouble(0.020),
@@ -399,12 +399,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 					new FullScaleQualifiedDouble(200.0),
 					new FullScaleQualifiedDouble(500.0),
 					new FullScaleQualifiedDouble(655.35), };
-			return (q);
 		}
 
 		private IQualifiedDouble[] GetStepCounts()
 		{
-			var q = new IQualifiedDouble[] {
+			return new IQualifiedDouble[] {
 					new IntegralQualifiedDouble(1),
 					new IntegralQualifiedDouble(11),
 					new IntegralQualifiedDouble(21),
@@ -413,7 +412,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 					new IntegralQualifiedDouble(201),
 					new IntegralQualifiedDouble(501),
 					new IntegralQualifiedDouble(1001), };
-			return (q);
 		}
 
 		/// <summary>

@@ -370,8 +370,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			// The base resolution depends on the range needed for the largest peak magnitude, not
 			// only on the base itself.
 			var max = Math.Max(Math.Abs(StartSetting), Math.Abs(StopSetting));
-			var is_range = PredicateIsRange(pulseBase, max);
-			return InstrumentalSetting.Qualify(pulseBase, is_range.Resolution);
+			return InstrumentalSetting.Qualify(pulseBase, PredicateIsRange(pulseBase, max).Resolution);
 		}
 
 		protected void SetPulseBase(IQualifiedDouble value)
