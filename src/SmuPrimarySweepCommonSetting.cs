@@ -27,7 +27,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 		private readonly SweepModeDescriptorMap sweepModes;
 
 		/// <summary>
-		/// Interface access takes the lock; the public read-only properties below read without it.
+		/// Interface access takes the lock; the public properties below go without it.
 		/// </summary>
 		IQualifiedDouble ISmuPrimarySweepCommonSetting.HoldTime
 		{
@@ -100,11 +100,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			set
 			{
 				lock (sync) {
-					SweepPolarity spolarity = GetPolarity();
+					SweepPolarity polarity = GetPolarity();
 					// The parse starts from the current polarity, so the value passed by ref is
 					// what SetPolarity gets when the name does not match.
-					value.ThrowForNull().Name.ParseAsCaseInsensitiveEnum(ref spolarity);
-					SetPolarity(spolarity);
+					value.ThrowForNull().Name.ParseAsCaseInsensitiveEnum(ref polarity);
+					SetPolarity(polarity);
 				}
 			}
 		}
@@ -174,10 +174,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			get
 			{
 				lock (sync) {
-					int[] a = GetInterlacingCounts();
-					var q = new IQualifiedDouble[a.Length];
-					for (int i = 0; i < a.Length; i++) { q[i] = new IntegralQualifiedDouble(a[i]); }
-					return (q);
+					int[] counts = GetInterlacingCounts();
+					var qualified = new IQualifiedDouble[counts.Length];
+					for (int i = 0; i < counts.Length; i++) { qualified[i] = new IntegralQualifiedDouble(counts[i]); }
+					return (qualified);
 				}
 			}
 		}
@@ -239,38 +239,38 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			xfer.IO.Get(xfer.Entry.ToString(), out entire);
 
 			//	restore: SCT
-			IElementReader<SweepMode> child1 = null;
-			entire.Get(xfer.Entry.Mode.ToString(), out child1);
+			IElementReader<SweepMode> mode = null;
+			entire.Get(xfer.Entry.Mode.ToString(), out mode);
 			// Mode is restored before polarity, step count and interlacing; SetMode may notify the
 			// surrogate of a mode change.
-			this.SetMode(child1.Read(new SweepModeParser()));
+			this.SetMode(mode.Read(new SweepModeParser()));
 
 			//	restore: SCP
-			IElementReader<SweepPolarity> child2 = null;
-			entire.Get(xfer.Entry.Polarity.ToString(), out child2);
+			IElementReader<SweepPolarity> polarity = null;
+			entire.Get(xfer.Entry.Polarity.ToString(), out polarity);
 			// A missing polarity entry restores as None, unlike mode, step count and interlacing,
 			// which must be present.
-			this.SetPolarity((child2 == null) ? (SweepPolarity.None) :
-					child2.Read(new EnumParser<SweepPolarity>()));
+			this.SetPolarity((polarity == null) ? (SweepPolarity.None) :
+					polarity.Read(new EnumParser<SweepPolarity>()));
 
 			//	restore: SNP
-			IElementReader<int> child3 = null;
-			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out child3);
-			this.SetStepCount(child3.Read(new IntParser()));
+			IElementReader<int> stepCount = null;
+			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out stepCount);
+			this.SetStepCount(stepCount.Read(new IntParser()));
 
 			//	restore: SMP
-			IElementReader<int> child4 = null;
-			entire.Get(xfer.Entry.Interlacing.ToString(), out child4);
+			IElementReader<int> interlacing = null;
+			entire.Get(xfer.Entry.Interlacing.ToString(), out interlacing);
 			// Restored after polarity, since setting the count rebuilds the duplex from the
 			// current polarity.
-			this.SetInterlacingCount(child4.Read(new IntParser()));
+			this.SetInterlacingCount(interlacing.Read(new IntParser()));
 
 			//	restore: SPT
-			IElementReader<IQualifiedDouble> child5 = null;
-			entire.Get(xfer.Entry.HoldTime.ToString(), out child5);
+			IElementReader<IQualifiedDouble> holdTime = null;
+			entire.Get(xfer.Entry.HoldTime.ToString(), out holdTime);
 			// Hold time is optional on restore; when absent the current value is kept.
-			if (child5 != null) {
-				this.SetHoldTime(child5.Read(new QualifiedDoubleValueParser()));
+			if (holdTime != null) {
+				this.SetHoldTime(holdTime.Read(new QualifiedDoubleValueParser()));
 			}
 		}
 
@@ -280,29 +280,29 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 			xfer.IO.Get(xfer.Entry.ToString(), out entire);
 
 			//	store: SPT
-			IElementWriter<IQualifiedDouble> child1 = null;
-			entire.Get(xfer.Entry.HoldTime.ToString(), out child1);
-			child1.Write(new QualifiedDoubleValueTextizer(), this.GetHoldTime());
+			IElementWriter<IQualifiedDouble> holdTime = null;
+			entire.Get(xfer.Entry.HoldTime.ToString(), out holdTime);
+			holdTime.Write(new QualifiedDoubleValueTextizer(), this.GetHoldTime());
 
 			//	store: SCT
-			IElementWriter<SweepMode> child2 = null;
-			entire.Get(xfer.Entry.Mode.ToString(), out child2);
-			child2.Write(new SweepModeTextizer(), this.GetMode());
+			IElementWriter<SweepMode> mode = null;
+			entire.Get(xfer.Entry.Mode.ToString(), out mode);
+			mode.Write(new SweepModeTextizer(), this.GetMode());
 
 			//	store: SCP
-			IElementWriter<SweepPolarity> child3 = null;
-			entire.Get(xfer.Entry.Polarity.ToString(), out child3);
-			child3.Write(new EnumTextizer<SweepPolarity>(), this.GetPolarity());
+			IElementWriter<SweepPolarity> polarity = null;
+			entire.Get(xfer.Entry.Polarity.ToString(), out polarity);
+			polarity.Write(new EnumTextizer<SweepPolarity>(), this.GetPolarity());
 
 			//	store: SNP
-			IElementWriter<int> child4 = null;
-			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out child4);
-			child4.Write(new IntTextizer(), this.GetStepCount());
+			IElementWriter<int> stepCount = null;
+			entire.Get(xfer.Entry.NumberOfSteps.ToString(), out stepCount);
+			stepCount.Write(new IntTextizer(), this.GetStepCount());
 
 			//	store: SMP
-			IElementWriter<int> child5 = null;
-			entire.Get(xfer.Entry.Interlacing.ToString(), out child5);
-			child5.Write(new IntTextizer(), this.GetInterlacing().Count);
+			IElementWriter<int> interlacing = null;
+			entire.Get(xfer.Entry.Interlacing.ToString(), out interlacing);
+			interlacing.Write(new IntTextizer(), this.GetInterlacing().Count);
 		}
 
 		protected override void ApplySetting()
@@ -339,10 +339,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
 		protected double GetGain()
 		{
-			SweepPolarity spolarity = GetPolarity();
+			SweepPolarity polarity = GetPolarity();
 			// Only a NegToPos sweep flips sign, and only on the second duplex leg (index 1); every
 			// other case keeps a gain of 1.0.
-			return ((spolarity == SweepPolarity.NegToPos) ?
+			return ((polarity == SweepPolarity.NegToPos) ?
 					((GetDuplex().Index == 1) ? (-1.0) : (1.0)) : (1.0));
 		}
 
@@ -381,7 +381,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
 		private static IQualifiedDouble[] GetHoldTimes()
 		{
-			var q = new IQualifiedDouble[] {
+			return new IQualifiedDouble[] {
 					new FullScaleQualifiedDouble(0.000),
 					new FullScaleQualifiedDouble(0.010),
 					new FullScaleQualifiedDouble(0.020),
@@ -399,12 +399,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 					new FullScaleQualifiedDouble(200.0),
 					new FullScaleQualifiedDouble(500.0),
 					new FullScaleQualifiedDouble(655.35), };
-			return (q);
 		}
 
 		private IQualifiedDouble[] GetStepCounts()
 		{
-			var q = new IQualifiedDouble[] {
+			return new IQualifiedDouble[] {
 					new IntegralQualifiedDouble(1),
 					new IntegralQualifiedDouble(11),
 					new IntegralQualifiedDouble(21),
@@ -413,7 +412,6 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 					new IntegralQualifiedDouble(201),
 					new IntegralQualifiedDouble(501),
 					new IntegralQualifiedDouble(1001), };
-			return (q);
 		}
 
 		/// <summary>

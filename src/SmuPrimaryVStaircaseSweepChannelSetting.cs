@@ -24,11 +24,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       wv.Buffer.Channel = smu.Channel;
       wv.Buffer.Mode = SweepMode.LinearSingle;
       wv.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
-      wv.Buffer.Start = 0;
-      wv.Buffer.Stop = 0;
+      wv.Buffer.Start = Default.Start;
+      wv.Buffer.Stop = Default.Stop;
       wv.Buffer.Step = 101;
-      wv.Buffer.Compliance = 0.0001;
-      wv.Buffer.PowerCompliance = 0;
+      wv.Buffer.Compliance = Default.Compliance;
+      wv.Buffer.PowerCompliance = Default.PowerCompliance;
       // The interlaced copy starts equal to wv, so the first CollectSetting pass sees no
       // difference and adds wv unchanged.
       interlaced = new Command<Wv>(wv);
@@ -43,11 +43,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       wv.Buffer.Channel = GetUnit(x).Channel;
       wv.Buffer.Mode = SweepMode.LinearSingle;
       wv.Buffer.RangingCode = SmuVsRanging.VsAuto.Code;
-      wv.Buffer.Start = 0;
-      wv.Buffer.Stop = 0;
+      wv.Buffer.Start = Default.Start;
+      wv.Buffer.Stop = Default.Stop;
       wv.Buffer.Step = 101;
-      wv.Buffer.Compliance = 0.0001;
-      wv.Buffer.PowerCompliance = 0;
+      wv.Buffer.Compliance = Default.Compliance;
+      wv.Buffer.PowerCompliance = Default.PowerCompliance;
       interlaced = new Command<Wv>(wv);
       // Adopt runs before SetIVRange, so the copied settings are the ones that get fitted to the
       // instrument ranges.
@@ -55,7 +55,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
       SetIVRange();
     }
 
-    #region IDS: actual traffic to/from instrument
+    #region commands sent to the instrument
     void SetMcwsParams(ISweepSetting sweep)
     {
       wv.Buffer.Mode = sweep.Mode;
@@ -65,12 +65,12 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     protected override void CollectSetting(List<ICommandCache> commands)
     {
       base.CollectSetting(commands);
-      var singlex = stepping.PredicateSweepSetting();
-      var interlacing = singlex.Interlacing;
-      var duplex = singlex.Duplex;
-      var gain = singlex.Gain;
-      SetMcwsParams(singlex);
-      //previous and present wv is identical
+      var sweep = stepping.PredicateSweepSetting();
+      var interlacing = sweep.Interlacing;
+      var duplex = sweep.Duplex;
+      var gain = sweep.Gain;
+      SetMcwsParams(sweep);
+      //no interlacing or duplex, or wv changed on the first duplex leg: wv itself is sent
       if (interlacing.Count * duplex.Count == 1
           || !TestDuplexStillness(wv, duplex))
       {
@@ -79,7 +79,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         commands.Add(wv);
         return;
       }
-      // ripple promotion
+      // first interlacing pass: wv as is, or magnified by gain for a duplex sweep
       if (0 == interlacing.Index)
       {
         commands.Add(1 != duplex.Count
@@ -89,16 +89,16 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                            : interlaced);
         return;
       }
-      #region pdict.Buffer.Start & pdict.Buffer.Stop
+      #region start and stop of later interlacing passes
       // Later passes scale the range by gain, narrow it and snap it to range resolution. Example:
       // gain 2 with start 1 and stop 3 gives 2 and 6 before narrowing.
-      var start0 = gain * wv.Buffer.Start;
-      var stop0 = gain * wv.Buffer.Stop;
-      PredicateInterlacedRange(ref start0, ref stop0);
-      interlaced.Buffer.Start = Qualify(start0,
-                                PredicateVsRange(start0).Resolution).Value;
-      interlaced.Buffer.Stop = Qualify(stop0,
-                                PredicateVsRange(stop0).Resolution).Value;
+      var start = gain * wv.Buffer.Start;
+      var stop = gain * wv.Buffer.Stop;
+      PredicateInterlacedRange(ref start, ref stop);
+      interlaced.Buffer.Start = Qualify(start,
+                                PredicateVsRange(start).Resolution).Value;
+      interlaced.Buffer.Stop = Qualify(stop,
+                                PredicateVsRange(stop).Resolution).Value;
       // One step fewer than wv on interlaced passes.
       interlaced.Buffer.Step = wv.Buffer.Step - 1;
       commands.Add(interlaced);
@@ -111,13 +111,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     protected override void PredicateInterlacedSweepRange(out double start,
                                                           out double stop)
     {
-      var singlex = stepping.PredicateSweepSetting();
-      var gain = singlex.Gain;
+      var sweep = stepping.PredicateSweepSetting();
+      var gain = sweep.Gain;
       start = gain * wv.Buffer.Start;
       stop = gain * wv.Buffer.Stop;
       // Only passes after the first are narrowed and resolution-snapped; pass 0 reports the plain
       // gain-scaled range.
-      if (0 < singlex.Interlacing.Index)
+      if (0 < sweep.Interlacing.Index)
       {
         PredicateInterlacedRange(ref start, ref stop);
         #region values resolution
@@ -160,7 +160,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     { return; }
     #endregion
 
-    #region SMU SMU Primary V interface
+    #region SMU Primary V interface
 
     #region sweep v range & resolution
     protected override IDescriptor GetSweepRange()
@@ -173,7 +173,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     { return CreateDescriptorSet(SmuVsRanging.VsAuto.Name); }
     #endregion
 
-    #region bias v
+    #region sweep v start & stop
     protected override IQualifiedDouble GetStart()
     { return Qualify(StartSetting, PredicateVsRange(StartSetting).Resolution); }
 
@@ -252,7 +252,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     #endregion
 
 
-    #region IV Setting state fic get/set helpers
+    #region IV setting state getters and range predicate
 
     protected override double GetStartSetting()
     { return StartSetting; }
@@ -303,7 +303,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     #endregion
 
 
-    #region IV setting state fic functions
+    #region IV setting state ranging and conforming functions
     /// <param name="value">start/stop value</param>
     /// <returns>vs range descriptor</returns>
     SmuVsRange PredicateVsRange(double value)
@@ -398,10 +398,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
     static Command<Wv> Magnify(Command<Wv> wv, double gain)
     {
-      var x = new Command<Wv>(wv);
-      x.Buffer.Start *= gain;
-      x.Buffer.Stop *= gain;
-      return x;
+      var magnified = new Command<Wv>(wv);
+      magnified.Buffer.Start *= gain;
+      magnified.Buffer.Stop *= gain;
+      return magnified;
     }
     #endregion
 
