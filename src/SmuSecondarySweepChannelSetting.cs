@@ -270,66 +270,66 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     		#region Implementation of ISettingReader
                 public void Read(XferArgs<ISetReader, IvTracerSettingXferEntry.SweepChannelEntry> xfer)
                 {
-                    ISetReader l1 = null;
-                    xfer.IO.Get(xfer.Entry.ToString(), ref l1);
-                    IElementReader<LimitationByPolarity> lx = null;
-                    l1.Get(xfer.Entry.LimitationByPolarity.ToString(), ref lx);
+                    ISetReader set = null;
+                    xfer.IO.Get(xfer.Entry.ToString(), ref set);
+                    IElementReader<LimitationByPolarity> polarity = null;
+                    set.Get(xfer.Entry.LimitationByPolarity.ToString(), ref polarity);
                     // The polarity limit is read first, so that the start and stop values loaded
                     // afterwards are stored as read. Only changing the limit later clips them.
-                    if(lx != null) SetLimitationByPolarity(lx.Read(new EnumParser<LimitationByPolarity>()));
-                    IElementReader<IQualifiedDouble> e0 = null;
-                    l1.Get(xfer.Entry.OutputVoltageComparison.ToString(), ref e0);
-                    if(e0 != null) Step.OutputVoltageComparison = e0.Read(new QualifiedDoubleValueParser());
-                    IElementReader<IQualifiedDouble> c1 = null;
-                    l1.Get(xfer.Entry.PowerCompliance.ToString(), ref c1);
+                    if(polarity != null) SetLimitationByPolarity(polarity.Read(new EnumParser<LimitationByPolarity>()));
+                    IElementReader<IQualifiedDouble> comparison = null;
+                    set.Get(xfer.Entry.OutputVoltageComparison.ToString(), ref comparison);
+                    if(comparison != null) Step.OutputVoltageComparison = comparison.Read(new QualifiedDoubleValueParser());
+                    IElementReader<IQualifiedDouble> powerCompliance = null;
+                    set.Get(xfer.Entry.PowerCompliance.ToString(), ref powerCompliance);
                         // Power compliance is loaded before compliance, so SetCompliance sees the
                         // final power value when it decides whether Start, Stop and Step get the
                         // compliance too.
-                        SetPowerCompliance(c1.Read(new QualifiedDoubleValueParser()));
-                    IElementReader<IQualifiedDouble> s1 = null;
-                    l1.Get(xfer.Entry.Start.ToString(), ref s1);
+                        SetPowerCompliance(powerCompliance.Read(new QualifiedDoubleValueParser()));
+                    IElementReader<IQualifiedDouble> start = null;
+                    set.Get(xfer.Entry.Start.ToString(), ref start);
                     // Loaded values go straight to the stored setting, without the polarity
                     // clipping and conforming that the Start and Stop setters do.
-                    AbstractStart.Source = s1.Read(new QualifiedDoubleValueParser());
-                    IElementReader<IQualifiedDouble> p1 = null;
-                    l1.Get(xfer.Entry.Stop.ToString(), ref p1);
-                    AbstractStop.Source = p1.Read(new QualifiedDoubleValueParser());
-                    IElementReader<IQualifiedDouble> c0 = null;
-                    l1.Get(xfer.Entry.Compliance.ToString(), ref c0);
-                        SetCompliance(c0.Read(new QualifiedDoubleValueParser()));
+                    AbstractStart.Source = start.Read(new QualifiedDoubleValueParser());
+                    IElementReader<IQualifiedDouble> stop = null;
+                    set.Get(xfer.Entry.Stop.ToString(), ref stop);
+                    AbstractStop.Source = stop.Read(new QualifiedDoubleValueParser());
+                    IElementReader<IQualifiedDouble> compliance = null;
+                    set.Get(xfer.Entry.Compliance.ToString(), ref compliance);
+                        SetCompliance(compliance.Read(new QualifiedDoubleValueParser()));
                 }
         #endregion
     		#region Implementation of ISettingWriter
                 public void Write(XferArgs<ISetWriter, IvTracerSettingXferEntry.SweepChannelEntry> xfer)
                 {
-                    ISetWriter l7 = null;
-                    xfer.IO.Get(xfer.Entry.ToString(), ref l7);
-                    IElementWriter<IQualifiedDouble> s5 = null;
-                    l7.Get(xfer.Entry.Start.ToString(), ref s5);
-                    s5.Write(new QualifiedDoubleValueTextizer(), AbstractStart.Source);
-                    IElementWriter<IQualifiedDouble> p5 = null;
-                    l7.Get(xfer.Entry.Stop.ToString(), ref p5);
-                    p5.Write(new QualifiedDoubleValueTextizer(), AbstractStop.Source);
-                    IElementWriter<IQualifiedDouble> c5 = null;
-                    l7.Get(xfer.Entry.Compliance.ToString(), ref c5);
-                        c5.Write(new QualifiedDoubleValueTextizer(), GetCompliance());
-                    IElementWriter<IQualifiedDouble> c6 = null;
-                    l7.Get(xfer.Entry.PowerCompliance.ToString(), ref c6);
-                        c6.Write(new QualifiedDoubleValueTextizer(), GetPowerCompliance());
+                    ISetWriter set = null;
+                    xfer.IO.Get(xfer.Entry.ToString(), ref set);
+                    IElementWriter<IQualifiedDouble> start = null;
+                    set.Get(xfer.Entry.Start.ToString(), ref start);
+                    start.Write(new QualifiedDoubleValueTextizer(), AbstractStart.Source);
+                    IElementWriter<IQualifiedDouble> stop = null;
+                    set.Get(xfer.Entry.Stop.ToString(), ref stop);
+                    stop.Write(new QualifiedDoubleValueTextizer(), AbstractStop.Source);
+                    IElementWriter<IQualifiedDouble> compliance = null;
+                    set.Get(xfer.Entry.Compliance.ToString(), ref compliance);
+                        compliance.Write(new QualifiedDoubleValueTextizer(), GetCompliance());
+                    IElementWriter<IQualifiedDouble> powerCompliance = null;
+                    set.Get(xfer.Entry.PowerCompliance.ToString(), ref powerCompliance);
+                        powerCompliance.Write(new QualifiedDoubleValueTextizer(), GetPowerCompliance());
                     // The output comparison is written only when it is nonzero, and the polarity
                     // limit only when it is not None. On reading, a missing entry leaves the
                     // current value as it is.
                     if(Step.OutputVoltageComparison.Value != 0)
                     {
-                        IElementWriter<IQualifiedDouble> oc = null;
-                        l7.Get(xfer.Entry.OutputVoltageComparison.ToString(), ref oc);
-                        oc.Write(new QualifiedDoubleValueTextizer(), Step.OutputVoltageComparison);
+                        IElementWriter<IQualifiedDouble> comparison = null;
+                        set.Get(xfer.Entry.OutputVoltageComparison.ToString(), ref comparison);
+                        comparison.Write(new QualifiedDoubleValueTextizer(), Step.OutputVoltageComparison);
                     }
                     if(GetLimitationByPolarity() != LimitationByPolarity.None)
                     {
-                        IElementWriter<LimitationByPolarity> l11 = null;
-                        l7.Get(xfer.Entry.LimitationByPolarity.ToString(), ref l11);
-                        l11.Write(new EnumTextizer<LimitationByPolarity>(), GetLimitationByPolarity());
+                        IElementWriter<LimitationByPolarity> polarity = null;
+                        set.Get(xfer.Entry.LimitationByPolarity.ToString(), ref polarity);
+                        polarity.Write(new EnumTextizer<LimitationByPolarity>(), GetLimitationByPolarity());
                     }
                 }
         #endregion
@@ -401,12 +401,12 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
                 }
                 else
                 {
-                    IQualifiedDouble x = CreateAutoRangingStep();
+                    IQualifiedDouble source = CreateAutoRangingStep();
                     // Sets the bias at the current step index, spread linearly from start to stop
                     // across count points.
-                    x.Value = LinearSeries.Sample(Start.Source.Value, Stop.Source.Value, count, index);
+                    source.Value = LinearSeries.Sample(Start.Source.Value, Stop.Source.Value, count, index);
                     bias.Compliance = GetCompliance();
-                    bias.Source = x;
+                    bias.Source = source;
                     bias.ComplyToPower(GetPowerCompliance().Value);
                 }
                 return bias;
