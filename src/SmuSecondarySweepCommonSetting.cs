@@ -25,7 +25,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             : base(context)
         {
             this.holdTime = CreateDefaultHoldTime();
-            this.stepCount = 5;
+            this.stepCount = StepCountTraits.DefaultValue;
             // -1 never equals a clipped count, so the setting reads as changed until first
             // collected.
             this.issuedCount = -1;
@@ -108,11 +108,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // hold time.
             this.SetStepCount(count.Read(new IntParser()));
 
-            IElementReader<IQualifiedDouble> h = null;
-            set.Get<IQualifiedDouble>(xfer.Entry.HoldTime.ToString(), ref h);
-            if (h != null)
+            IElementReader<IQualifiedDouble> hold = null;
+            set.Get<IQualifiedDouble>(xfer.Entry.HoldTime.ToString(), ref hold);
+            if (hold != null)
             {
-                this.SetHoldTime(h.Read(new QualifiedDoubleValueParser()));
+                this.SetHoldTime(hold.Read(new QualifiedDoubleValueParser()));
             }
         }
 
@@ -121,9 +121,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             ISetWriter set = null;
             xfer.IO.Get(xfer.Entry.ToString(), ref set);
 
-            IElementWriter<IQualifiedDouble> h = null;
-            set.Get<IQualifiedDouble>(xfer.Entry.HoldTime.ToString(), ref h);
-            h.Write(new QualifiedDoubleValueTextizer(), this.GetHoldTime());
+            IElementWriter<IQualifiedDouble> hold = null;
+            set.Get<IQualifiedDouble>(xfer.Entry.HoldTime.ToString(), ref hold);
+            hold.Write(new QualifiedDoubleValueTextizer(), this.GetHoldTime());
 
             IElementWriter<int> count = null;
             set.Get<int>(xfer.Entry.NumberOfSteps.ToString(), ref count);
