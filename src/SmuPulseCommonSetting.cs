@@ -85,7 +85,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         }
 
         #endregion
-        #region ISmuMeasurementCommonSetting members
+        #region ISmuPulseCommonSetting members
 
         IQualifiedDouble ISmuPulseCommonSetting.PulsePeriod
         {
@@ -381,17 +381,17 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         private IQualifiedDouble GetFirstPeakStart()
         {
-            double ctpFirstPeakStart = this.PredicateFirstPeakStart();
+            double firstChannelPeakStart = this.PredicateFirstPeakStart();
             // Reports the earlier of the measurement delay and the first channel peak start.
-            double value = Math.Min(this.MeasurementDelaySetting, ctpFirstPeakStart);
+            double value = Math.Min(this.MeasurementDelaySetting, firstChannelPeakStart);
             return Qualify(value, this.measurementDelayTraits.Resolution);
         }
 
         private IQualifiedDouble GetLastPeakEnd()
         {
-            double ada = this.MeasurementDelaySetting + this.ApertureTimeSetting;
-            double ctpLastPeakEnd = this.PredicateLastPeakEnd();
-            double value = Math.Max(ada, ctpLastPeakEnd);
+            double apertureEnd = this.MeasurementDelaySetting + this.ApertureTimeSetting;
+            double lastChannelPeakEnd = this.PredicateLastPeakEnd();
+            double value = Math.Max(apertureEnd, lastChannelPeakEnd);
             return Qualify(value, this.measurementDelayTraits.Resolution);
         }
 
@@ -405,18 +405,18 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // The period must be at least the aperture plus the minimum gap. The comparison is
             // made at the 2 us aperture resolution.
-            double ct = Round(this.ApertureTimeSetting + this.dutyCycleTraits.MinGapSubthreshold, AitHsTime.Resolution);
-            if (Round(this.PeriodSetting, AitHsTime.Resolution) >= ct)
+            double requiredPeriod = Round(this.ApertureTimeSetting + this.dutyCycleTraits.MinGapSubthreshold, AitHsTime.Resolution);
+            if (Round(this.PeriodSetting, AitHsTime.Resolution) >= requiredPeriod)
             {
                 return;
             }
 
-            this.PeriodSetting = Round(ct, this.periodTraits.Resolution);
+            this.PeriodSetting = Round(requiredPeriod, this.periodTraits.Resolution);
             // Rounding to the period resolution can land below the required value. One more period
-            // step guarantees the period is not below ct.
-            if (Round(this.PeriodSetting, AitHsTime.Resolution) < ct)
+            // step guarantees the period is not below requiredPeriod.
+            if (Round(this.PeriodSetting, AitHsTime.Resolution) < requiredPeriod)
             {
-                this.PeriodSetting = Round(ct + this.periodTraits.Resolution, this.periodTraits.Resolution);
+                this.PeriodSetting = Round(requiredPeriod + this.periodTraits.Resolution, this.periodTraits.Resolution);
             }
         }
 
@@ -462,11 +462,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // Keeps delay plus aperture at or below the earliest peak end. With no channels, the
             // bound is double.MaxValue minus the aperture, which leaves the delay unchanged.
-            double ctApertureEnd = Round(this.PredicateFirstPeakEnd() - this.ApertureTimeSetting,
+            double maxDelay = Round(this.PredicateFirstPeakEnd() - this.ApertureTimeSetting,
                 this.measurementDelayTraits.Resolution);
-            if (this.MeasurementDelaySetting > ctApertureEnd)
+            if (this.MeasurementDelaySetting > maxDelay)
             {
-                this.MeasurementDelaySetting = ctApertureEnd;
+                this.MeasurementDelaySetting = maxDelay;
             }
         }
 
@@ -490,7 +490,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             this.HoldTimeSetting = Round(Clip(value, 0.0, 655.35), 0.01);
         }
 
-        /// <value>Hold time settig</value>
+        /// <value>Hold time setting</value>
         private double HoldTimeSetting
         {
             get { return this.wt.Buffer.HoldTimeValue; }
@@ -548,11 +548,11 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // The aperture must leave at least the minimum duty cycle gap before the period ends.
             // For example, a 500 us period minus a gap G gives a cap of 500 us minus G, rounded to
             // 2 us.
-            double ctApertureEnd = Round(this.PeriodSetting - this.dutyCycleTraits.MinGapSubthreshold,
+            double maxAperture = Round(this.PeriodSetting - this.dutyCycleTraits.MinGapSubthreshold,
                 AitHsTime.Resolution);
-            if (this.ApertureTimeSetting > ctApertureEnd)
+            if (this.ApertureTimeSetting > maxAperture)
             {
-                this.CapApertureTime(ctApertureEnd);
+                this.CapApertureTime(maxAperture);
             }
         }
 
@@ -560,20 +560,20 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // Compared without rounding. With no channels the bound is double.MaxValue, so nothing
             // is clipped.
-            double ctApertureEnd = this.PredicateFirstPeakEnd();
-            if (this.ApertureTimeSetting > ctApertureEnd)
+            double maxAperture = this.PredicateFirstPeakEnd();
+            if (this.ApertureTimeSetting > maxAperture)
             {
-                this.CapApertureTime(ctApertureEnd);
+                this.CapApertureTime(maxAperture);
             }
         }
 
-        private void CapApertureTime(double ctApertureEnd)
+        private void CapApertureTime(double maxAperture)
         {
-            this.ApertureTimeSetting = ctApertureEnd;
+            this.ApertureTimeSetting = maxAperture;
             // Rounding to 50 us steps can land above the cap; one step less keeps it below.
-            if (Round(this.ApertureTimeSetting, AitHsTime.Resolution) > ctApertureEnd)
+            if (Round(this.ApertureTimeSetting, AitHsTime.Resolution) > maxAperture)
             {
-                this.ApertureTimeSetting = ctApertureEnd - 50e-6;
+                this.ApertureTimeSetting = maxAperture - 50e-6;
             }
         }
 
@@ -586,10 +586,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private double PredicateMinPeriod()
         {
             double result = 0.0;
-            IList<ISmuPulseChannelTiming> ctp = this.channelTiming(false);
-            for (int index = 0; index < ctp.Count; ++index)
+            IList<ISmuPulseChannelTiming> timings = this.channelTiming(false);
+            for (int index = 0; index < timings.Count; ++index)
             {
-                result = Math.Max(result, ctp[index].MinPeriod.Value);
+                result = Math.Max(result, timings[index].MinPeriod.Value);
             }
             return result;
         }
@@ -599,10 +599,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // Takes the earliest peak end over the enabled channels, and returns double.MaxValue
             // when the list is empty.
             double result = double.MaxValue;
-            IList<ISmuPulseChannelTiming> ctp = this.channelTiming(true);
-            for (int index = 0; index < ctp.Count; ++index)
+            IList<ISmuPulseChannelTiming> timings = this.channelTiming(true);
+            for (int index = 0; index < timings.Count; ++index)
             {
-                result = Math.Min(result, ctp[index].PeakEnd.Value);
+                result = Math.Min(result, timings[index].PeakEnd.Value);
             }
             return result;
         }
@@ -610,14 +610,14 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private double PredicateFirstPeakStart()
         {
             double result = double.MaxValue;
-            IList<ISmuPulseChannelTiming> ctp = this.channelTiming(true);
-            for (int index = 0; index < ctp.Count; ++index)
+            IList<ISmuPulseChannelTiming> timings = this.channelTiming(true);
+            for (int index = 0; index < timings.Count; ++index)
             {
                 // A peak start of double.MaxValue is treated as "no peak" and skipped. If every
                 // channel is skipped, the result stays double.MaxValue.
-                if (ctp[index].PeakStart.Value != double.MaxValue)
+                if (timings[index].PeakStart.Value != double.MaxValue)
                 {
-                    result = Math.Min(result, ctp[index].PeakStart.Value);
+                    result = Math.Min(result, timings[index].PeakStart.Value);
                 }
             }
             return result;
@@ -628,12 +628,12 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // Starts from double.MinValue, so with no peaks the result comes from the measurement
             // delay plus aperture term in GetLastPeakEnd.
             double result = double.MinValue;
-            IList<ISmuPulseChannelTiming> ctp = this.channelTiming(true);
-            for (int index = 0; index < ctp.Count; ++index)
+            IList<ISmuPulseChannelTiming> timings = this.channelTiming(true);
+            for (int index = 0; index < timings.Count; ++index)
             {
-                if (ctp[index].PeakEnd.Value != double.MaxValue)
+                if (timings[index].PeakEnd.Value != double.MaxValue)
                 {
-                    result = Math.Max(result, ctp[index].PeakEnd.Value);
+                    result = Math.Max(result, timings[index].PeakEnd.Value);
                 }
             }
             return result;
