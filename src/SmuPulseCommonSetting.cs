@@ -218,7 +218,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         public void PresetAdcSetting()
         {
-            Context.HsAdcSetting = (AitHs)Typesafe.Clone(this.ait.Buffer);
+            Context.HsAdcSetting = Typesafe.Clone(this.ait.Buffer);
         }
 
         public void PresetMonitorChannels(Channel[] channels)
@@ -338,12 +338,12 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         {
             // The aperture is stored as an integer coefficient in 50 us units, so only multiples
             // of 50 us survive. The 2 us resolution used elsewhere is finer than this.
-            get { return ((Ait)this.ait.Buffer).Coeff * 50e-6; }
+            get { return this.ait.Buffer.Coeff * 50e-6; }
             // Adds one fifth of a step before truncating, so values at or above 0.8 of a step
             // round up. For example, 90e-6 becomes (90+10)/50, truncated to 2, giving 100 us,
             // while 80e-6 becomes 1, giving 50 us. The coefficient is at least 1, so 10 us and
             // 20 us give 50 us.
-            set { ((Ait)this.ait.Buffer).Coeff = Math.Max(1, (int)((value + (50e-6 / 5.0)) / 50e-6)); }
+            set { this.ait.Buffer.Coeff = Math.Max(1, (int)((value + (50e-6 / 5.0)) / 50e-6)); }
         }
 
         private class AitHsTime
