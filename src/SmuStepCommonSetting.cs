@@ -43,7 +43,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             this.wm.Buffer.PostSweepOutput = PostSweepOutput.StartValue;
 
 
-            this.aitHsMan = new Command<AitHsManual>();
+            this.ait = new Command<AitHsManual>();
 
 
             this.wt = new Command<Wt>();
@@ -146,13 +146,13 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         public bool TestStillness()
         {
             // The wt command (hold and step times) is not part of this check.
-            return this.mm16.Cached && this.watSource.Cached && this.watMonitor.Cached && this.wm.Cached && this.aitHsMan.Cached;
+            return this.mm16.Cached && this.watSource.Cached && this.watMonitor.Cached && this.wm.Cached && this.ait.Cached;
         }
 
         public void PresetAdcSetting()
         {
             // Hands the context a clone, so later edits here do not change the preset.
-            this.Context.HsAdcSetting = (AitHs)Typesafe.Clone(this.aitHsMan.Buffer);
+            this.Context.HsAdcSetting = Typesafe.Clone(this.ait.Buffer);
         }
 
 
@@ -219,7 +219,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             commands.Add(this.watSource);
             commands.Add(this.watMonitor);
             commands.Add(this.wm);
-            commands.Add(this.aitHsMan);
+            commands.Add(this.ait);
             // The order of the commands in this list is the order in which they are collected.
             commands.Add(this.wt);
         }
@@ -229,8 +229,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         private int ApertureTimeSetting
         {
-            get { return this.aitHsMan.Buffer.Coeff; }
-            set { this.aitHsMan.Buffer.Coeff = value; }
+            get { return this.ait.Buffer.Coeff; }
+            set { this.ait.Buffer.Coeff = value; }
         }
 
 
@@ -301,7 +301,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // Minimum step time is coeff × 50 µs + 32 µs; for example a coefficient of 100 gives
             // 5.032 ms.
             double lower = InstrumentalSetting.Round(
-                this.ApertureTimeSetting * 0.00005 + 0.000032, Mct.MeasurementDelayTraits.Resolution);
+                this.ApertureTimeSetting * 0.00005 + Mct.MeasurementDelayTraits.MinValue, Mct.MeasurementDelayTraits.Resolution);
 
             if (InstrumentalSetting.Round(this.StepTimeSetting, Mct.PeriodTraits.Resolution) < lower)
             {
@@ -389,7 +389,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         private Command<Wat> watMonitor;
         private Command<Wm> wm;
 
-        private Command<AitHsManual> aitHsMan;
+        private Command<AitHsManual> ait;
         private Command<Wt> wt;
 
         private ISmuDirectSamplingCommonOperator directSampling;
