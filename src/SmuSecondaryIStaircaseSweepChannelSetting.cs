@@ -29,8 +29,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         }
 
         /// <summary>
-        /// Copies the four bias settings from another current sweep setting; compliance is reset
-        /// and then taken over by Adopt.
+        /// Copies the four bias settings from another current sweep setting; power compliance
+        /// is reset and then taken over by Adopt.
         /// </summary>
         public SmuSecondaryIStaircaseSweepChannelSetting(SmuSecondaryISweepChannelSetting x)
             : base(x.ThrowForNull())

@@ -45,7 +45,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         /// <summary>
         /// Converts any secondary voltage sweep into the pulsed form by copying its four bias
-        /// settings; power compliance restarts at 0 rather than being carried over.
+        /// settings; power compliance restarts at 0 and is then taken over by Adopt.
         /// </summary>
         public SmuSecondaryVPulseSweepChannelSetting(
             SmuSecondaryVSweepChannelSetting x) : base(Typesafe.ThrowForNull(x))
@@ -60,8 +60,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             this.zero = new SmuVPulseBiasChannelSetting(GetVZero(x));
             this.powerCompliance = 0;
 
-            // Adopt runs after the four settings exist, so anything it applies lands on the new
-            // pulse objects.
+            // Adopt runs after the power compliance is reset, so the source's power compliance,
+            // clipped to this unit's pulsed limit, is the one kept.
             Adopt(this, x);
         }
 

@@ -24,7 +24,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     public class SmuSecondaryVStaircaseSweepChannelSetting : 
         SmuSecondaryVSweepChannelSetting
     {       
-        // contructor ////////////////////////////////////////////////////////
+        // constructor ///////////////////////////////////////////////////////
 
         public SmuSecondaryVStaircaseSweepChannelSetting(
             ISetupContext context, Smu smu, IStepSetting stepping) : 
@@ -40,7 +40,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
         /// <summary>
         /// Converts any secondary voltage sweep into the staircase form by copying its start, stop,
-        /// step and zero settings; power compliance restarts at 0.
+        /// step and zero settings; power compliance restarts at 0 and is then taken over by Adopt.
         /// </summary>
         public SmuSecondaryVStaircaseSweepChannelSetting(
             SmuSecondaryVSweepChannelSetting x) : base(Typesafe.ThrowForNull(x))
@@ -51,7 +51,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             this.zero = new SmuVStepBiasChannelSetting(GetVZero(x));
             this.powerCompliance = 0;
 
-            // Adopt must run after the four settings are built so that they receive its values.
+            // Adopt must run after the power compliance is reset, so the source's value is kept.
             Adopt(this, x);
         }
 
