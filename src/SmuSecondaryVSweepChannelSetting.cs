@@ -50,17 +50,17 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             // magnitude, with that value's sign.
             if (start * stop >= 0.0)
             {
-                double v = InstrumentalSetting.AbsMax(start, stop);
-                InstrumentalSetting.Map(0.0, Math.Sign(v) * SmuVsRangeNominalValueFinder.Find(this.Traits, v), ref minimum, ref maximum);
+                double largest = InstrumentalSetting.AbsMax(start, stop);
+                InstrumentalSetting.Map(0.0, Math.Sign(largest) * SmuVsRangeNominalValueFinder.Find(this.Traits, largest), ref minimum, ref maximum);
             }
             else
             {
                 // Opposite signs: both ends use the range for the larger magnitude, signed per
                 // end, e.g. -2 and 5 give about -Vr to +Vr.
-                double l = InstrumentalSetting.AbsMin(start, stop);
-                double r = InstrumentalSetting.AbsMax(start, stop);
-                double v = SmuVsRangeNominalValueFinder.Find(this.Traits, r);
-                InstrumentalSetting.Map(Math.Sign(l) * v, Math.Sign(r) * v, ref minimum, ref maximum);
+                double smallest = InstrumentalSetting.AbsMin(start, stop);
+                double largest = InstrumentalSetting.AbsMax(start, stop);
+                double symmetricLimit = SmuVsRangeNominalValueFinder.Find(this.Traits, largest);
+                InstrumentalSetting.Map(Math.Sign(smallest) * symmetricLimit, Math.Sign(largest) * symmetricLimit, ref minimum, ref maximum);
             }
         }
 
