@@ -17,8 +17,8 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         /// <returns>A string as the result of textizing</returns>
         public string Textize(SweepMode value)
         {
-            // The cast reads the mode's integer command code, which is written as plain text.
-            return new IntTextizer().Textize(((MbrIntegralAsciiCommandParameter)value).Code);
+            // The mode's integer command code is written as plain text.
+            return new IntTextizer().Textize(value.Code);
         }
     }
 }
