@@ -12,7 +12,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
     /// </summary>
     public abstract class SmuSpotCommonSetting : InstrumentalSetting, ISweepSetting, ISweepTiming
     {
-        /// <returns><c>true</c>必要条件が成立している場合。v それ以外の場合は <c>false</c>。</returns>
+        /// <returns><c>true</c>必要条件が成立している場合。それ以外の場合は <c>false</c>。</returns>
         protected abstract bool TestSettingStillness();
 
         /// <summary>

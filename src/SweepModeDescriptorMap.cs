@@ -74,14 +74,14 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         public IDescriptorSet Describe()
         {
             // Returns the descriptors in map order.
-            var r = new DescriptorSet();
+            var descriptors = new DescriptorSet();
 
             for (var i = 0; i < map.Count; i ++)
             {
-                r.Add(map[i].Key);
+                descriptors.Add(map[i].Key);
             }
 
-            return r;
+            return descriptors;
         }
 
         private static List<KeyValuePair<IDescriptor, SweepMode>> CreateMap()
