@@ -167,19 +167,17 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 		}
 
 		private void SetDuration(IQualifiedDouble value) {
-			double min = minimumDuration;
-			double max = maximumDuration;
 			// The requested duration is clipped into the range 22 us to 24 ms before it is counted
 			// in resolution steps; for example, 10 us becomes 22 us.
-			double clipped = Math.Max(min, Math.Min(value.Value, max));
+			double clipped = Math.Max(minimumDuration, Math.Min(value.Value, maximumDuration));
 
 			// The count includes both end points, so the number of resolution steps plus one gives
 			// the number of samples.
-			int q = LinearInterpolation.Divide(clipped, Unit.Traits.DirectSamplingResolution) + 1;
-			double r = Unit.Traits.DirectSamplingResolution;
+			int sampleCount = LinearInterpolation.Divide(clipped, Unit.Traits.DirectSamplingResolution) + 1;
+			double resolution = Unit.Traits.DirectSamplingResolution;
 
 			// The divisor is one more than the unit's maximum sample count.
-			int n = q / (Unit.Traits.MaxDirectSamplingCount + 1);
+			int n = sampleCount / (Unit.Traits.MaxDirectSamplingCount + 1);
 		}
 
 		private IQualifiedDouble GetInterval() {
