@@ -10,9 +10,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 
 		ISmuDirectSampler ISmuDirectSamplerFactory.Create(ISetupContext context, Smu unit) {
 			if(!Typesafe.ThrowForNull(unit).Traits.SupportingDirectSampling)
-				return Typesafe.Cast<ISmuDirectSampler>(new NullSmuDirectSampler());
+				return new NullSmuDirectSampler();
 
-			return Typesafe.Cast<ISmuDirectSampler>(new SmuIVDirectSampler(context, unit));
+			return new SmuIVDirectSampler(context, unit);
 		}
 
 	}
@@ -24,9 +24,9 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 
 		ISmuDirectSampler ISmuDirectSamplerFactory.Create(ISetupContext context, Smu unit) {
 			if(!Typesafe.ThrowForNull(unit).Traits.SupportingDirectSampling)
-				return Typesafe.Cast<ISmuDirectSampler>(new NullSmuDirectSampler());
+				return new NullSmuDirectSampler();
 
-			return Typesafe.Cast<ISmuDirectSampler>(new SmuVIDirectSampler(context, unit));
+			return new SmuVIDirectSampler(context, unit);
 		}
 
 	}

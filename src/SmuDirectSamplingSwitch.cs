@@ -44,7 +44,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix {
 		}
 
 		public bool Operable {
-			get { return ((ISmuDirectSamplerOperation) op).Operable; }
+			get { return op.Operable; }
 		}
 
 		public bool Enabled {
