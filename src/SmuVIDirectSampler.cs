@@ -45,7 +45,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
         }
 
         /// <summary>
-        /// IDataMonitor.Monitor implementation
+        /// SmuDirectSampler.Monitor implementation
         /// </summary>
         protected override DataFmtAscH13DReader Monitor
         {
