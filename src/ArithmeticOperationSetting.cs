@@ -11,8 +11,8 @@ using Agilent.B1500.Transport;
 
 namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 {
-   using IAST = IvTracerSettingXferEntry.ArithmeticsEntry;
-   using IABT = IvTracerSettingXferEntry.ArithmeticBinomialEntry;
+   using ArithmeticsEntry = IvTracerSettingXferEntry.ArithmeticsEntry;
+   using ArithmeticBinomialEntry = IvTracerSettingXferEntry.ArithmeticBinomialEntry;
 
    /// <summary>
    /// Holds a fixed set of six arithmetic channels, each pairing a binomial operation with its
@@ -209,7 +209,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
       #region reading and writing
 
-      public void Read( XferArgs<ISetReader, IAST> xfer )
+      public void Read( XferArgs<ISetReader, ArithmeticsEntry> xfer )
       {
          ICollectionReader setCollection = null;
          xfer.IO.Get( xfer.Entry.ToString(), ref setCollection );
@@ -222,10 +222,10 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             setCollection.Get( index, ref setDocument );
             // A missing entry stops loading, leaving the remaining channels as they were.
             if ( setDocument == null ) return;
-            Read( samplers[index].Key, Xfer.Argue<ISetReader, IABT>( setDocument, xfer.Entry.Binomial ) );
+            Read( samplers[index].Key, Xfer.Argue<ISetReader, ArithmeticBinomialEntry>( setDocument, xfer.Entry.Binomial ) );
          }
       }
-      public void Write( XferArgs<ISetWriter, IAST> xfer )
+      public void Write( XferArgs<ISetWriter, ArithmeticsEntry> xfer )
       {
          ICollectionWriter setCollection = null;
          xfer.IO.Get( xfer.Entry.ToString(), ref setCollection );
@@ -234,7 +234,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
             ISetWriter setDocument = null;
             // All channels are written under the same binomial entry name, in channel order.
             setCollection.Get( xfer.Entry.Binomial.ToString(), ref setDocument );
-            Write( samplers[index].Key, Xfer.Argue<ISetWriter, IABT>( setDocument, xfer.Entry.Binomial ) );
+            Write( samplers[index].Key, Xfer.Argue<ISetWriter, ArithmeticBinomialEntry>( setDocument, xfer.Entry.Binomial ) );
          }
       }
 
@@ -308,7 +308,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
 
       #region private static utility members
 
-      private static void Read( ArithmeticBinomialOperation binomial, XferArgs<ISetReader, IABT> xfer )
+      private static void Read( ArithmeticBinomialOperation binomial, XferArgs<ISetReader, ArithmeticBinomialEntry> xfer )
       {
          IElementReader<string> id = null;
          xfer.IO.Get( xfer.Entry.ID.ToString(), ref id );
@@ -329,7 +329,7 @@ namespace Agilent.B1500.Test.Methods.TracerTest.LormeTix
          xfer.IO.Get( xfer.Entry.Enabled.ToString(), ref enabled );
          binomial.Enabled = enabled.Read( new BoolParser() );
       }
-      private static void Write( ArithmeticBinomialOperation binomial, XferArgs<ISetWriter, IABT> xfer )
+      private static void Write( ArithmeticBinomialOperation binomial, XferArgs<ISetWriter, ArithmeticBinomialEntry> xfer )
       {
          IElementWriter<string> id = null;
          xfer.IO.Get( xfer.Entry.ID.ToString(), ref id );
